@@ -1,0 +1,11 @@
+using ZalreLia.TagFormats.ID3v2;
+
+namespace ZalreLia
+{
+    public class BaseTagFile
+    {
+        public BaseTagFile()
+        {
+        }
+    }
+}

@@ -1,0 +1,5 @@
+using ZalreLia.Helpers;
+
+namespace ZalreLia.TagFormats.Vorbis
+{
+}

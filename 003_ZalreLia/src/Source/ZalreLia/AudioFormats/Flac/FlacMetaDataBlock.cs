@@ -1,0 +1,11 @@
+namespace ZalreLia.AudioFormats.Flac
+{
+    public class FlacMetaDataBlock
+    {
+        public byte[] MetaDataBlockHeader = new byte[4];
+        
+        public FlacMetaDataBlock()
+        {
+        }
+    }
+}

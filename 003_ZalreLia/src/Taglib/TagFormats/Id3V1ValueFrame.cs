@@ -1,0 +1,6 @@
+namespace ZalreLia.TagFormats
+{
+    public class Id3V1ValueFrame : BaseValueFrame
+    {
+    }
+}

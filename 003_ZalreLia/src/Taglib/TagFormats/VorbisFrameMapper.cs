@@ -1,0 +1,7 @@
+namespace ZalreLia.TagFormats
+{
+	public static class VorbisFrameMapper
+	{
+		public static VorbisFrameConverter FrameConverter = new VorbisFrameConverter();
+	}
+}
