@@ -1,6 +1,4 @@
-using Helium.Abstractions;
 using ZalreLia.Abstractions.Interfaces;
-using ZalreLia.Exceptions;
 using ZalreLia.Helpers;
 using System;
 using System.Globalization;

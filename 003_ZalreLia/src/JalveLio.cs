@@ -28,7 +28,7 @@ namespace ZalreLia
             return frame;
         }
 
-        public static int GetRatingFromList(IIMTagSettings session, List<Id3V2POPMFrame> ratings)
+        public static int GetRatingFromList(this IIMTagSettings session, List<Id3V2POPMFrame> ratings)
         {
             if (session != null)
             {
@@ -227,7 +227,7 @@ namespace ZalreLia
             return string.Format("{0:D" + len + "}", value);
         }
 
-        public static string GetDateTimeStringForSave(SelveRix date, bool skipEmpty = false)
+        public static string GetDateTimeStringForSave(IMDate date, bool skipEmpty = false)
         {
             string dateString = string.Empty;
 
@@ -247,7 +247,7 @@ namespace ZalreLia
             return dateString;
         }
 
-        public static string ExtendedNullReplace(string data)
+        public static string ExtendedNullReplace(this string data)
         {
             // sometimes we get a mash of windows unicode primative and standard
             // we'll just delete the offending nulls who are putative valid unicodes
@@ -279,7 +279,7 @@ namespace ZalreLia
             return length;
         }
 
-        public static string GetFixedSizeString(Stream stream, int length)
+        public static string GetFixedSizeString(this Stream stream, int length)
         {
             if (length < 0)
             {
@@ -506,7 +506,7 @@ namespace ZalreLia
             return sb.ToString().Replace("\0", string.Empty);
         }
 
-        public static int GetLengthOfUnicodeBOMString(string data, bool nullTerminated = false)
+        public static int GetLengthOfUnicodeBOMString(this string data, bool nullTerminated = false)
         {
             // the double null string/byte array will have a 65279 byte order mark
             byte[] utf16Bytes = Encoding.Unicode.GetBytes(data);
@@ -531,7 +531,7 @@ namespace ZalreLia
             return taggerStringLength;
         }
 
-        public static string RemapQuality(TrackQuality quality)
+        public static string RemapQuality(this TrackQuality quality)
         {
             switch (quality)
             {
@@ -560,7 +560,7 @@ namespace ZalreLia
             return TrackQuality.Undefined;
         }
 
-        public static string UpsizeSmallRating(string rating)
+        public static string UpsizeSmallRating(this string rating)
         {
             byte br;
             if(byte.TryParse(rating, out br))
@@ -668,6 +668,7 @@ namespace ZalreLia
                 case ".M4A":
                 case ".MP4":
                 case ".M4B":
+                case ".M4P":
                     return AudioFileTypes.MP4;
                 case ".AAC":
                     return AudioFileTypes.AAC;
@@ -679,6 +680,7 @@ namespace ZalreLia
                     return AudioFileTypes.WV;
                 case ".AIF":
                 case ".AIFF":
+                case ".AIFC":
                     return AudioFileTypes.AIF;
                 default:
                     return AudioFileTypes.UNKNOWN;
@@ -695,7 +697,7 @@ namespace ZalreLia
             return false;
         }
 
-        public static int CorrectRatingBounds(int rating)
+        public static int CorrectRatingBounds(this byte rating)
         {
             switch (rating)
             {
@@ -870,7 +872,7 @@ namespace ZalreLia
             setter.SetBandOrchestra(getter.BandOrchestra);
             setter.SetBiography(getter.Biography);
             setter.SetBpm(getter.Bpm);
-            var cd = new Abstractions.Structs.BraroVio()
+            var cd = new Abstractions.Structs.IMTrackNumber()
             {
                 Current = getter.CurrentCd,
                 Total = getter.TotalCds
@@ -940,7 +942,7 @@ namespace ZalreLia
             setter.SetTempo(getter.Tempo);
             setter.SetTitle(getter.Title);
             setter.SetTitleSortOrder(getter.TitleSortOrder);
-            var track = new Abstractions.Structs.BraroVio()
+            var track = new Abstractions.Structs.IMTrackNumber()
             {
                 Current = getter.CurrentTrack,
                 Total = getter.TotalTracks

@@ -1,4 +1,3 @@
-using Helium.Abstractions;
 using ZalreLia.Abstractions.Interfaces;
 using ZalreLia.Abstractions.Models;
 using ZalreLia.Abstractions.Structs;

@@ -5,6 +5,7 @@ using ZalreLia.Abstractions.Helpers;
 using ZalreLia.Abstractions.Interfaces;
 using ZalreLia.Abstractions.Types;
 using ZalreLia.Helpers;
+using WeltaVan.Pictures;
 
 namespace ZalreLia.TagFormats.ID3v2
 {
@@ -46,7 +47,7 @@ namespace ZalreLia.TagFormats.ID3v2
                 if (unsynchroization)
                 {
                     int length = (DataLengthIndicator) ? 4 : 0;
-                    Byte[] unsyncedData = new Byte[frameSize - length];
+                    Byte[] unsyncedData = new Byte[Math.Max(0L, Math.Min(frameSize - length, stream.Length - stream.Position))];
                     stream.Read(unsyncedData, 0, unsyncedData.Length);
                     long realSize;
                     byte[] unsyncBuf = Id3V2Helpers.UnsynchronizeData(unsyncedData, out realSize);
@@ -132,7 +133,7 @@ namespace ZalreLia.TagFormats.ID3v2
                         stream.Read(headerBytes, 0, headerBytes.Length);
                         stream.Position -= headerBytes.Length;
 
-                        ImageFormat imfmt = ImageFormatHelpers.GetImageFormat(headerBytes);
+                        ImageFormatHelpers.ImageFormat imfmt = ImageFormatHelpers.GetImageFormat(headerBytes);
                         String actualMIME = ImageFormatHelpers.GetMIMEFromFormat(imfmt);
 
                         String imageHeader = JalveLio.GetFixedSizeString(stream, 4);
@@ -229,6 +230,9 @@ namespace ZalreLia.TagFormats.ID3v2
                 if (mimemissing && remainingSize > 0)
                     remainingSize -= dataLengthIndicatorLength;
 
+                if (remainingSize > stream.Length - stream.Position)
+                    remainingSize = (int)Math.Max(0L, stream.Length - stream.Position);
+
                 if (remainingSize > 2)
                 {
                     PartiallyLoaded = false;
@@ -251,7 +255,7 @@ namespace ZalreLia.TagFormats.ID3v2
                     }
                     else if (ext == "bmp")
                     {
-                        if (_data[6] == 'J' && _data[7] == 'F' && _data[8] == 'I' && _data[9] == 'F')
+                        if (_data.Length > 9 && _data[6] == 'J' && _data[7] == 'F' && _data[8] == 'I' && _data[9] == 'F')
                         {
                             _mimeType = JalveLio.GetMIMETypeFromExtension("jpg");
                         }

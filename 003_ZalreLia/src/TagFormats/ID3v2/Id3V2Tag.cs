@@ -1,10 +1,8 @@
-using ZalreLia.Abstractions.Enums;
 using ZalreLia.Abstractions.Interfaces;
 using ZalreLia.Abstractions.Models;
 using ZalreLia.Abstractions.Structs;
 using ZalreLia.Abstractions.Types;
 using ZalreLia.Helpers;
-using ZenbeVex;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -1170,6 +1168,12 @@ namespace ZalreLia.TagFormats.ID3v2
             }
             else
             {
+                if (id3V2FrameHeader.Size > 131072 || id3V2FrameHeader.Size < 0)
+                {
+                    reader.BaseStream.Position -= 9;
+                    return;
+                }
+
                 var undefinedFrame = new Id3V2UndefinedFrame(id3V2FrameHeader, "");
                 undefinedFrame.LoadFromStream(reader.BaseStream, false);
 
@@ -1201,7 +1205,8 @@ namespace ZalreLia.TagFormats.ID3v2
 
             var file = TagLib.File.Create(_activeFilename);
 
-            var tag = (Tag)file.GetTag(TagTypes.Id3v2);
+            if (!(file.GetTag(TagTypes.Id3v2) is Tag tag))
+                return;
 
             foreach (var frame in tag.GetFrames())
             {
@@ -2603,7 +2608,7 @@ namespace ZalreLia.TagFormats.ID3v2
             {
                 try
                 {
-                    var frame = new Id3V2APICFrame(Id3V2Keys.APIC);
+                    var frame = new Id3V2APICFrame(Id3V2Keys.APIC) { Session = _iimTagSettings };
                     frame.MapFromImPicture(f);
                     _frameList.Add(frame);
                 }
@@ -2707,6 +2712,28 @@ namespace ZalreLia.TagFormats.ID3v2
                 tpe2Frame.SetContent(txxxAlbumArtist.Content);
 
                 _frameList.Add(tpe2Frame);
+            }
+        }
+
+        public void HandleAlbumArtistFrames(bool saveInCompatibleId3V2Mode)
+        {
+            var tpe2 = _frameList.FirstOrDefault(k => k.Key == Id3V2Keys.TPE2);
+            var txxxAlbumArtist = FindTxxxFrame("AlbumArtist");
+
+            if (saveInCompatibleId3V2Mode && txxxAlbumArtist != null)
+            {
+                if (tpe2 == null)
+                {
+                    var tpe2Frame = new Id3V2TextFrame(Id3V2Keys.TPE2);
+                    tpe2Frame.SetContent(txxxAlbumArtist.Content);
+                    _frameList.Add(tpe2Frame);
+                }
+                else
+                {
+                    ((Id3V2TextFrame)tpe2).Content = txxxAlbumArtist.Content;
+                }
+
+                _frameList.Remove(txxxAlbumArtist);
             }
         }
 

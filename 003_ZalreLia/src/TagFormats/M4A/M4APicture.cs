@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using Helium.Abstractions.IO;
 using ZalreLia.Abstractions.Interfaces;
 using ZalreLia.AudioFormats.M4A;
 

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Text;
-using Helium.Abstractions.IO;
 using ZalreLia.Abstractions.Interfaces;
 using ZalreLia.Abstractions.Types;
 using ZalreLia.AudioFormats.M4A;

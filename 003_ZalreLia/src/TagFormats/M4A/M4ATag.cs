@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using ZalreLia.Abstractions.ExtensionMethods;
 using ZalreLia.Abstractions.Helpers;
 using ZalreLia.Abstractions.Interfaces;
 using ZalreLia.Abstractions.Models;

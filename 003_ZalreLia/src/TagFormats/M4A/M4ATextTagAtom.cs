@@ -1,6 +1,5 @@
 using System.IO;
 using System.Text;
-using Helium.Abstractions.IO;
 using ZalreLia.Abstractions.Interfaces;
 using ZalreLia.AudioFormats.M4A;
 

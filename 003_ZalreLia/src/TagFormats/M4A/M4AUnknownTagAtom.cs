@@ -1,5 +1,4 @@
 using System.IO;
-using Helium.Abstractions.IO;
 using ZalreLia.Abstractions.Interfaces;
 using ZalreLia.AudioFormats.M4A;
 

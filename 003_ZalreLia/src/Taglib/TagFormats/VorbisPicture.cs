@@ -54,7 +54,7 @@ namespace ZalreLia.TagFormats
 
 		public void LoadPictureFromFile(string filename,IMPictureFrame source)
 		{
-			using (FileStream stream = new FileStream(filename, FileMode.Open))
+			using (FileStream stream = new FileStream(filename, FileMode.Open, FileAccess.Read))
 			{
 				pictureSize = (int) stream.Length;
 				pictureData = new byte[pictureSize];

@@ -3,7 +3,6 @@ namespace ZalreLia.TagFormats.ID3v2
     using System;
     using System.IO;
 
-    using ZalreLia.Abstractions;
     using ZalreLia.Abstractions.Interfaces;
 
     public class Id3V2TXXXWXXXFrame : Id3V2BaseTagFrame

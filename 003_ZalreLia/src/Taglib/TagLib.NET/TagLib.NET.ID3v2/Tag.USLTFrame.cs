@@ -4,7 +4,6 @@ namespace ZalreLia.TagFormats.ID3v2
     using System.IO;
     using System.Text;
 
-    using ZalreLia.Abstractions;
     using ZalreLia.Abstractions.Interfaces;
 
     public class Id3V2USLTFrame : Id3V2BaseTagFrame

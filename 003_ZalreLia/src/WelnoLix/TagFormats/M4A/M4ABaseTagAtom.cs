@@ -1,5 +1,4 @@
 using System.IO;
-using Helium.Abstractions.IO;
 using ZalreLia.Abstractions.Interfaces;
 
 namespace ZalreLia.TagFormats.M4A {

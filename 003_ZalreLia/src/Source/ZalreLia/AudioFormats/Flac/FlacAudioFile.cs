@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using ZalreLia.TagFormats;
+using ZalreLia.TagFormats.ID3v2;
 
 namespace ZalreLia.AudioFormats.Flac
 {

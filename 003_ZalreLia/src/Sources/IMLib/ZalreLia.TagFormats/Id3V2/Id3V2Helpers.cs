@@ -253,7 +253,7 @@ namespace ZalreLia.TagFormats
             return dest;
         }
 
-        public static string ConvertRatingToMmjbPreference(int rating)
+        public static string ConvertRatingToMmjbPreference(this byte rating)
         {
             switch (rating)
             {

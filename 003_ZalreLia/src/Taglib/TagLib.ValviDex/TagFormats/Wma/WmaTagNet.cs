@@ -13,7 +13,7 @@ using TagLib.Asf;
 
 namespace ZalreLia.TagFormats.Wma
 {
-    public class WmaTagNet : IBaseTag
+    public class WmaTagNet : IBaseTag, IAudioFile, ITagPropertyGetter, ITagPropertySetter, ITagDictionary
     {
 
         private readonly IIMTagSettings _iimTagSettings;
@@ -169,7 +169,7 @@ namespace ZalreLia.TagFormats.Wma
                             Data = new ByteVector(picture.Data),
                             Description = picture.Description,
                             MimeType = picture.MIMEType,
-                            Type = picture.PictureType
+                            Type = (TagLib.PictureType)picture.PictureType
                         };
                         newPictures.Add(pic);
                     }

@@ -1,0 +1,9 @@
+namespace ZalreLia.Abstractions.Interfaces
+{
+	public enum HostPlatforms
+	{
+		Win,
+		Linux,
+		Mac
+	}
+}

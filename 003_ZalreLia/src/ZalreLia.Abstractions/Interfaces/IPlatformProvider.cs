@@ -1,0 +1,7 @@
+namespace ZalreLia.Abstractions.Interfaces
+{
+	public interface IPlatformProvider
+	{
+		HostPlatforms GetHostPlatform { get; }
+	}
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using ZalreLia.Abstractions.Models;
+
+namespace ZalreLia.Abstractions.Interfaces
+{
+	public interface ITagDictionary
+	{
+		List<PlainTagFrame> Frames { get; }
+	}
+}
