@@ -38,6 +38,7 @@ namespace ZalreLia.Example
 				return 1;
 			}
 
+			new VorbisFrameManager().Init(Path.Combine(AppContext.BaseDirectory, "VorbisFrames.json"));
 			var settings = new ExampleSettings();
 			var factory = new IMAudioFileFactory(settings, new CustomFieldMapper(), null);
 			if (args[0] == "write")
@@ -139,15 +140,6 @@ namespace ZalreLia.Example
 			using (var stream = new FileStream(cacheName, FileMode.Create))
 			{
 				cache.SaveToStream(stream);
-			}
-			if (file.Id3V1Tag.Exists)
-			{
-				var id3V1 = new Id3V1Tag();
-				JalveLio.SetTagFieldsFromGetter(cache, id3V1);
-				using (var stream = new FileStream(id3V1CacheName, FileMode.Create))
-				{
-					id3V1.SaveToStream(stream);
-				}
 			}
 			if (file.Lyrics3Tag.Exists)
 			{

@@ -140,7 +140,7 @@ namespace ZalreLia
 						break;
 					case AudioFileTypes.WAV:
 						WaveAudioFile.LoadFromStream(fs, filename);
-						WaveTag.LISTSize = WaveAudioFile.ListSize;
+						WaveTag.LISTSize = WaveAudioFile.ListSize - 4;
 						if (WaveAudioFile.ListPosition > 0)
 						{
 							WaveTag.LoadFromStream(fs, filename, SeekOrigin.Begin, (int)WaveAudioFile.ListPosition);

@@ -1135,13 +1135,8 @@ namespace ZalreLia.TagFormats.M4A
                     atom.Content = content;
                     return;
                 }
-                else if (atom == null)
-                {
-                    atom = new M4ACustomTagAtom("----");
-                    atom.Content = content;
-                    this._atomList.Add(atom);
-                }
             }
+            this._atomList.Add(new M4ACustomTagAtom("----") { Namespace = "com.apple.iTunes", Description = key, Content = content });
         }
 
         private void SetInteger(string key, int content)
