@@ -109,5 +109,35 @@ namespace ZalreLia.Tests
 			var file = WriteAndReload("tagged.wma", "Title=New wma");
 			Assert.Equal(("New wma", "Wma Artist", "Wma Album"), (file.WmaTag.Title, file.WmaTag.Artist, file.WmaTag.Album));
 		}
+
+		[Theory]
+		[InlineData("moov-faststart.m4a")]
+		[InlineData("moov-last.m4a")]
+		public void M4AGetsItsAtomsFromTheCacheWhereverItsMoovAtomIs(string dataFile)
+		{
+			var original = Load(Copy(dataFile)).M4ATag;
+			Assert.Equal(("M4A Title", 3, 7, 2001), (original.Title, original.CurrentTrack, original.TotalTracks, original.RecordingDate.Year));
+			var file = WriteAndReload(dataFile, "Title=A much longer title than the one before", "Track=4/8");
+			Assert.Equal(("A much longer title than the one before", "M4A Artist", 4, 8), (file.M4ATag.Title, file.M4ATag.Artist, file.M4ATag.CurrentTrack, file.M4ATag.TotalTracks));
+			Assert.Equal(225, file.M4ATag.Pictures.Single().Data.Length);
+		}
+
+		[Fact]
+		public void OggGetsItsCommentFromTheCache()
+		{
+			Assert.Equal("Ogg Title", Load(Copy("tagged.ogg")).VorbisTag.Title);
+			var file = WriteAndReload("tagged.ogg", "Title=" + new string('x', 70000));
+			Assert.Equal((70000, "Ogg Artist", "Ogg Album", 3), (file.VorbisTag.Title.Length, file.VorbisTag.Artist, file.VorbisTag.Album, file.VorbisTag.CurrentTrack));
+		}
+
+		[Theory]
+		[InlineData("id3.aiff", "Aiff Artist")]
+		[InlineData("plain.aiff", "")]
+		public void AiffGetsItsId3ChunkFromTheCache(string dataFile, string artist)
+		{
+			var file = WriteAndReload(dataFile, "Title=New aiff");
+			Assert.Equal(("New aiff", artist), (file.Id3V2Tag.Title, file.Id3V2Tag.Artist));
+			Assert.Equal(8000, file.AiffAudioFile.SampleRate);
+		}
 	}
 }
