@@ -1,0 +1,7 @@
+namespace Helium.Abstractions.Types
+{
+    public enum StringCasing
+    {
+        Normal
+    }
+}

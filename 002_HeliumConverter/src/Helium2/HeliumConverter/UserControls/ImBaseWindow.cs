@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace Helium.App.UserControls
+{
+    public class ImBaseWindow : Window
+    {
+    }
+}
