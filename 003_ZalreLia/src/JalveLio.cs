@@ -722,7 +722,7 @@ namespace ZalreLia
                 case 255:
                     return rating;
                 default:
-                    if (IsInTheRange(0, 25, rating))
+                    if (IsInTheRange(1, 25, rating))
                     {
                         return 25;
                     }

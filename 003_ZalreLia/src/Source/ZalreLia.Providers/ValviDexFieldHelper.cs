@@ -65,6 +65,7 @@ namespace ZalreLia.Helpers
 					return lyrics3.Replace('\0', ' ').TrimEnd(charsToTrim);
 
 				case AudioFileTypes.Mp3:
+				case AudioFileTypes.AIF:
 
 					if (giveApePriority)
 					{
@@ -212,6 +213,7 @@ namespace ZalreLia.Helpers
 					return lyrics3;
 
 				case AudioFileTypes.Mp3:
+				case AudioFileTypes.AIF:
 
 					if (giveApePriority)
 					{
@@ -360,6 +362,7 @@ namespace ZalreLia.Helpers
 					return lyrics3;
 
 				case AudioFileTypes.Mp3:
+				case AudioFileTypes.AIF:
 
 					if (giveApePriority)
 					{
@@ -508,6 +511,7 @@ namespace ZalreLia.Helpers
 					return lyrics3;
 
 				case AudioFileTypes.Mp3:
+				case AudioFileTypes.AIF:
 
 					if (giveApePriority)
 					{
@@ -638,6 +642,7 @@ namespace ZalreLia.Helpers
 					return vorbis;
 
 				case AudioFileTypes.Mp3:
+				case AudioFileTypes.AIF:
 
 					if (giveApePriority)
 					{

@@ -18,7 +18,7 @@ namespace ZalreLia.Helpers
 					VorbisFrameMapper.FrameConverter.Clear();
 
 					VorbisFrameMapper.FrameConverter = JsonConvert
-						.DeserializeObject<VorbisFrameConverter>(json);
+						.DeserializeObject<VorbisFrameConverter>(json) ?? throw new JsonException("empty mapping file");
 				}
 				catch
 				{

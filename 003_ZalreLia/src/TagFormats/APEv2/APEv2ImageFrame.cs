@@ -45,9 +45,9 @@ namespace ZalreLia.TagFormats.APEv2
                 }
 
                 PictureType = TagHelpers.GetPictureTypeFromString(pictureType);
-                Description = JalveLio.GetNullTerminatedString(stream);
+                Description = JalveLio.GetNullTerminatedStringUtf8(stream);
 
-                int pictureDataLength = pictureLength - 1 - Description.Length;
+                int pictureDataLength = pictureLength - 1 - Encoding.UTF8.GetByteCount(Description);
                 PictureData = new byte[pictureDataLength];
                 stream.Read(PictureData, 0, PictureData.Length);
             }
@@ -57,7 +57,7 @@ namespace ZalreLia.TagFormats.APEv2
         {
             using (var bw = new BinaryWriter(stream, Encoding.UTF8, true))
             {
-                int bytesToWrite = Description.Length + 1;
+                int bytesToWrite = Encoding.UTF8.GetByteCount(Description) + 1;
 
                 bytesToWrite += PictureData.Length;
 
@@ -86,7 +86,7 @@ namespace ZalreLia.TagFormats.APEv2
         }
         
         public void MapFromIMPictureFrame(IMPictureFrame pic) {
-          PictureData = pic.Data;
+          PictureData = pic.Data ?? File.ReadAllBytes(pic.LocalFile);
           Description = pic.Description ?? "";
           PictureType = pic.PictureType;
         }

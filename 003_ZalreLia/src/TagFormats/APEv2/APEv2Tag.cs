@@ -266,7 +266,7 @@ namespace ZalreLia.TagFormats.APEv2
                     if (ImageFrame.Exists)
                     {
                         string pictureContent = ZalreLia.Abstractions.Helpers.TagHelpers.PictureTypeDisplayName(ImageFrame.PictureType);
-                        ret += 8 + pictureContent.Length + 1 + ImageFrame.Description.Length + 1 + ImageFrame.PictureData.Length;
+                        ret += 8 + pictureContent.Length + 1 + System.Text.Encoding.UTF8.GetByteCount(ImageFrame.Description) + 1 + ImageFrame.PictureData.Length;
                         numItems++;
                     }
                 }
@@ -1487,7 +1487,7 @@ namespace ZalreLia.TagFormats.APEv2
             _frameList.RemoveAll(k => k.Key == "IMAGE");
             foreach (IMPictureFrame frame in pictures)
             {
-                if (frame.Data != null && frame.Data.Length > 0)
+                if ((frame.Data != null && frame.Data.Length > 0) || File.Exists(frame.LocalFile))
                 {
                     var newFrame = new APEv2ImageFrame();
                     newFrame.Key = "IMAGE";

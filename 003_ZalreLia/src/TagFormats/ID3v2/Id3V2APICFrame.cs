@@ -277,6 +277,8 @@ namespace ZalreLia.TagFormats.ID3v2
                     }
                 }
 
+                if (_textEncoding == Id3V2TextEncoding.UTF8 && !errorDetected)
+                    Description = Encoding.UTF8.GetString(Encoding.GetEncoding("ISO-8859-1").GetBytes(Description));
                 if (!String.IsNullOrEmpty(Description))
                     Description = Description.Trim(' ', '\0');
             }

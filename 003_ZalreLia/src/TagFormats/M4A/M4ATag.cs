@@ -1682,12 +1682,12 @@ namespace ZalreLia.TagFormats.M4A
                     else if(atom is M4AInt16TagAtom)
                     {
                         var int16Atom = (M4AInt16TagAtom)atom;
-                        result.Add(new PlainTagFrame(int16Atom.Key, int16Atom.Content, false));
+                        result.Add(new PlainTagFrame(int16Atom.Key, int16Atom.Int16Value.ToString(), false));
                     }
                     else if (atom is M4ATrackTagAtom)
                     {
                         var trackAtom = (M4ATrackTagAtom)atom;
-                        result.Add(new PlainTagFrame(trackAtom.Key, trackAtom.Content, false));
+                        result.Add(new PlainTagFrame(trackAtom.Key, $"{trackAtom.Current}/{trackAtom.Total}", false));
                     }
                     else if (atom is M4ABooleanTagAtom)
                     {

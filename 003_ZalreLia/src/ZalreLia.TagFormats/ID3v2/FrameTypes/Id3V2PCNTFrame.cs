@@ -20,7 +20,8 @@ namespace ZalreLia.TagFormats.ID3v2
 
             using (BinaryReader reader = new BinaryReader(stream, Encoding.ASCII, true))
             {
-                Counter = reader.ReadUInt32();
+                var counter = reader.ReadBytes(4); // big-endian, as ID3v2 stores it
+                Counter = (uint)(counter[0] << 24 | counter[1] << 16 | counter[2] << 8 | counter[3]);
             }
         }
 
@@ -30,7 +31,7 @@ namespace ZalreLia.TagFormats.ID3v2
 
             using (BinaryWriter writer = new BinaryWriter(stream, Encoding.ASCII, true))
             {
-                writer.Write(Counter);
+                writer.Write(new[] { (byte)(Counter >> 24), (byte)(Counter >> 16), (byte)(Counter >> 8), (byte)Counter });
             }
         }
 

@@ -166,7 +166,7 @@ namespace ZalreLia.TagFormats.Wma
                     {
                         var pic = new AsfPictureMapper
                         {
-                            Data = new ByteVector(picture.Data),
+                            Data = new ByteVector(picture.Data ?? (System.IO.File.Exists(picture.LocalFile) ? System.IO.File.ReadAllBytes(picture.LocalFile) : null)),
                             Description = picture.Description,
                             MimeType = picture.MIMEType,
                             Type = (TagLib.PictureType)picture.PictureType
