@@ -84,8 +84,8 @@ namespace ZalreLia.Tests
 		[Fact]
 		public void WavPackGetsItsApeTagFromTheCache()
 		{
-			var file = WriteAndReload("tagged.wv", "Title=New pack");
-			Assert.Equal(("New pack", "Pack Artist", 2, 5), (file.APEv2Tag.Title, file.APEv2Tag.Artist, file.APEv2Tag.CurrentTrack, file.APEv2Tag.TotalTracks));
+			var file = WriteAndReload("tagged.wv", "Title=Neue Rückseite");
+			Assert.Equal(("Neue Rückseite", "Pack Artist", 2, 5), (file.APEv2Tag.Title, file.APEv2Tag.Artist, file.APEv2Tag.CurrentTrack, file.APEv2Tag.TotalTracks));
 		}
 
 		[Fact]

@@ -256,7 +256,7 @@ namespace ZalreLia.TagFormats.APEv2
                     if (tagFrame.Exists)
                     {
                         var frame = (APEv2TextFrame) tagFrame;
-                        ret += 8 + frame.Key.Length + 1 + frame.Content.Length;
+                        ret += 8 + frame.Key.Length + 1 + System.Text.Encoding.UTF8.GetByteCount(frame.Content);
                         numItems++;
                     }
                 }
