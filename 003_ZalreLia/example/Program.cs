@@ -133,7 +133,12 @@ namespace ZalreLia.Example
 				int split = assignment.IndexOf('=');
 				SetField(cache, assignment.Substring(0, Math.Max(split, 0)), assignment.Substring(split + 1));
 			}
+			WriteCache(file, filename, cache);
+		}
 
+		// Writes the file with the writer for its type, from an ID3v2 cache.
+		public static void WriteCache(IMAudioFile file, string filename, Id3V2Tag cache)
+		{
 			string cacheName = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".id32");
 			string id3V1CacheName = Path.ChangeExtension(cacheName, ".id31");
 			string lyrics3CacheName = Path.ChangeExtension(cacheName, ".l3");

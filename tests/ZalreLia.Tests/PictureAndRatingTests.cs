@@ -28,34 +28,7 @@ namespace ZalreLia.Tests
 			var cache = new Id3V2Tag(file.ValviDexSettings, file.CustomFieldMapper) { TagModes = ImGeneralHelper.DefaultTagModes };
 			JalveLio.SetTagFieldsFromGetter(Program.MainTag(file), cache);
 			edit(cache);
-			string cacheName = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".id32");
-			using (var stream = new FileStream(cacheName, FileMode.Create))
-			{
-				cache.SaveToStream(stream);
-			}
-			switch (file.ActiveFileType)
-			{
-				case AudioFileTypes.FLAC:
-					file.WriteVorbisTagForFlacFileFromId3V2Cache(filename, cacheName, file.VorbisTag.VendorName);
-					break;
-				case AudioFileTypes.WAV:
-					file.WriteWaveTagFromId3V2Cache(filename, cacheName);
-					break;
-				case AudioFileTypes.WMA:
-					file.WriteWmaTagFromId3V2Cache(filename, cacheName);
-					break;
-				case AudioFileTypes.MP4:
-					file.WriteM4ATagToFileFromID3v2Tag(filename, cacheName);
-					break;
-				case AudioFileTypes.WV:
-					file.WriteAPETagToFileFromID3v2Tag(filename, cacheName + "1", cacheName, Path.ChangeExtension(cacheName, ".ape2"));
-					break;
-				default:
-					file.WriteId3TagsForMpegFileFromId3v2Cache(filename, cacheName, cacheName + "1", cacheName + "l");
-					break;
-			}
-			File.Delete(cacheName);
-			File.Delete(Path.ChangeExtension(cacheName, ".ape2"));
+			Program.WriteCache(file, filename, cache);
 			return FacadeTests.Load(filename);
 		}
 
