@@ -37,7 +37,6 @@ namespace ZalreLia
 		public ICustomFieldMapper CustomFieldMapper { get; }
 		public IValviDexLogger Log { get; }
 
-		public string Filename { get; private set; }
 		public AudioFileTypes ActiveFileType { get; private set; }
 		public long AudioStartPosition { get; private set; }
 		public long AudioEndPosition { get; private set; }
@@ -79,7 +78,6 @@ namespace ZalreLia
 		public void LoadFile(string filename, bool forceReload)
 		{
 			CreateObjects();
-			Filename = filename;
 			ActiveFileType = JalveLio.ActiveFileTypeFromFilename(filename);
 
 			using (var fs = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
@@ -90,8 +88,9 @@ namespace ZalreLia
 				switch (ActiveFileType)
 				{
 					case AudioFileTypes.MP3:
-						Id3V2Tag.LoadFromStream(fs, filename);
-						LoadTrailingTags(fs, filename);
+					case AudioFileTypes.APE:
+					case AudioFileTypes.MPC:
+						LoadId3AndApeTags(fs, filename);
 						break;
 					case AudioFileTypes.ID32:
 						Id3V2Tag.LoadFromStream(fs, filename);
@@ -131,8 +130,7 @@ namespace ZalreLia
 						}
 						else
 						{
-							Id3V2Tag.LoadFromStream(fs, filename);
-							LoadTrailingTags(fs, filename);
+							LoadId3AndApeTags(fs, filename);
 						}
 						break;
 					case AudioFileTypes.WMA:
@@ -148,14 +146,8 @@ namespace ZalreLia
 						break;
 					case AudioFileTypes.WV:
 						WavPackAudioFile.LoadFromStream(fs, filename);
-						Id3V2Tag.LoadFromStream(fs, filename);
-						LoadTrailingTags(fs, filename);
+						LoadId3AndApeTags(fs, filename);
 						WavPackAudioFile.RecalculateBitrate((int)Id3V2Tag.Size, (int)APEv2Tag.Size, (int)Id3V1Tag.Size);
-						break;
-					case AudioFileTypes.APE:
-					case AudioFileTypes.MPC:
-						Id3V2Tag.LoadFromStream(fs, filename);
-						LoadTrailingTags(fs, filename);
 						break;
 					case AudioFileTypes.AIF:
 						AiffAudioFile.LoadFromStream(fs, filename);
@@ -168,8 +160,10 @@ namespace ZalreLia
 			}
 		}
 
-		private void LoadTrailingTags(Stream fs, string filename)
+		// A leading ID3v2, then ID3v1, Lyrics3 and APEv2 from the end
+		private void LoadId3AndApeTags(Stream fs, string filename)
 		{
+			Id3V2Tag.LoadFromStream(fs, filename);
 			Id3V1Tag.LoadFromStream(fs, filename);
 			Lyrics3Tag.LoadFromStream(fs, filename, SeekOrigin.End, -(int)Id3V1Tag.Size);
 			APEv2Tag.LoadFromStream(fs, filename, SeekOrigin.End, -(int)(Id3V1Tag.Size + Lyrics3Tag.Size));

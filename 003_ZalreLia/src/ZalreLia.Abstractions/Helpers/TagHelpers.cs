@@ -81,12 +81,8 @@ namespace ZalreLia.Abstractions.Helpers
 					return "gif";
 				case "bmp":
 				case "bitmap":
-				case "x-bmp":
-				case "x-ms-bmp":
 					return "bmp";
 				case "ico":
-				case "x-icon":
-				case "vnd.microsoft.icon":
 					return "ico";
 				default:
 					return "jpg";

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 
 namespace ZalreLia.TagFormats
 {
@@ -201,20 +200,6 @@ namespace ZalreLia.TagFormats
 			"Psybient" // 191
 		};
 
-		private static readonly Dictionary<string, byte> Aliases = new Dictionary<string, byte>(StringComparer.OrdinalIgnoreCase)
-		{
-			{ "AlternRock", 40 },
-			{ "Alt. Rock", 40 },
-			{ "Psychadelic", 67 },
-			{ "Folk/Rock", 81 },
-			{ "Bebob", 85 },
-			{ "A Capella", 123 },
-			{ "Hardcore Techno", 129 },
-			{ "Negerpunk", 133 },
-			{ "J-Pop", 146 },
-			{ "Synth-Pop", 147 }
-		};
-
 		public string Genre(byte index)
 		{
 			if (index >= Genres.Length)
@@ -237,11 +222,6 @@ namespace ZalreLia.TagFormats
 				{
 					return (byte)i;
 				}
-			}
-			byte alias;
-			if (Aliases.TryGetValue(name, out alias))
-			{
-				return alias;
 			}
 			return 0xFF;
 		}

@@ -174,7 +174,7 @@ namespace ZalreLia.AudioFormats.Aiff
                 updateFileTime = _settings.UpdateFileTimeOnSave;
             }
 
-            var tagData = ReadCacheTag(cacheName);
+            var tagData = File.Exists(cacheName) ? File.ReadAllBytes(cacheName) : null;
             var tempFile = Path.GetTempFileName();
 
             try
@@ -218,7 +218,7 @@ namespace ZalreLia.AudioFormats.Aiff
                             // Write other chunks
                             header.Size = available;
                             header.SaveToStream(writer);
-                            CopyBytes(aiff, fs, available);
+                            JalveLio.CopyStream(aiff, fs, available);
                             if ((available & 1) == 1)
                                 fs.WriteByte(0);
                         }
@@ -235,11 +235,6 @@ namespace ZalreLia.AudioFormats.Aiff
                     var formSize = fs.Position - 8;
                     fs.Position = 4;
                     WriteUInt32BigEndian(writer, formSize);
-                    fs.Seek(0, SeekOrigin.End);
-
-                    // Keep anything after the FORM chunk
-                    aiff.Position = formEnd;
-                    CopyBytes(aiff, fs, aiff.Length - formEnd);
                 }
 
                 // Keep the original creation time if needed
@@ -277,26 +272,6 @@ namespace ZalreLia.AudioFormats.Aiff
                 JalveLio.AddReadOnlyAttribute(filename);
         }
 
-        private static byte[] ReadCacheTag(string cacheName)
-        {
-            if (string.IsNullOrEmpty(cacheName) || !File.Exists(cacheName))
-                return null;
-
-            var data = File.ReadAllBytes(cacheName);
-            if (data.Length < 10 || data[0] != 'I' || data[1] != 'D' || data[2] != '3')
-                return null;
-
-            // Only the tag itself: header, synchsafe size and an optional footer
-            long size = 10 + ((data[6] & 0x7F) << 21 | (data[7] & 0x7F) << 14 | (data[8] & 0x7F) << 7 | (data[9] & 0x7F));
-            if ((data[5] & 0x10) != 0)
-                size += 10;
-
-            if (size < data.Length)
-                Array.Resize(ref data, (int)size);
-
-            return data;
-        }
-
         private static void WriteId3Chunk(BinaryWriter writer, byte[] tagData)
         {
             var header = new AiffChunkHeader { Header = Id3Id, Size = tagData.Length };
@@ -304,19 +279,6 @@ namespace ZalreLia.AudioFormats.Aiff
             writer.Write(tagData, 0, tagData.Length);
             if ((tagData.Length & 1) == 1)
                 writer.Write((byte)0);
-        }
-
-        private static void CopyBytes(Stream source, Stream destination, long count)
-        {
-            var buffer = new byte[65536];
-            while (count > 0)
-            {
-                var read = source.Read(buffer, 0, (int)Math.Min(buffer.Length, count));
-                if (read <= 0)
-                    break;
-                destination.Write(buffer, 0, read);
-                count -= read;
-            }
         }
 
         private static int ReadInt16BigEndian(BinaryReader reader)

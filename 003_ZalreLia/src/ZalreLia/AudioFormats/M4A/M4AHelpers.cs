@@ -28,10 +28,7 @@ namespace ZalreLia.AudioFormats.M4A
 
 		public static void WriteBigEndian(Stream s, int value)
 		{
-			s.WriteByte((byte)(value >> 24));
-			s.WriteByte((byte)(value >> 16));
-			s.WriteByte((byte)(value >> 8));
-			s.WriteByte((byte)value);
+			JalveLio.WriteSize(s, value);
 		}
 
 		public static void WriteBigEndian16Bit(Stream s, short value)
@@ -73,20 +70,12 @@ namespace ZalreLia.AudioFormats.M4A
 
 		public static string GetString(Stream s, int length)
 		{
-			byte[] data = ReadFully(s, length);
-			var sb = new StringBuilder(data.Length);
-			foreach (byte b in data)
-			{
-				sb.Append((char)b);
-			}
-
-			return sb.ToString();
+			return JalveLio.GetFixedSizeString(s, length);
 		}
 
 		public static string GetStringUtf8(Stream s, int length)
 		{
-			byte[] data = ReadFully(s, length);
-			return Encoding.UTF8.GetString(data, 0, data.Length);
+			return JalveLio.GetFixedSizeStringUtf8(s, length);
 		}
 
 		public static int GetFlagsForTextAtom(string key)
@@ -127,36 +116,6 @@ namespace ZalreLia.AudioFormats.M4A
 		public static bool IsCustomAtom(string name)
 		{
 			return name == "----";
-		}
-
-		private static byte[] ReadFully(Stream s, int length)
-		{
-			if (s.CanSeek)
-			{
-				length = (int)Math.Min(length, s.Length - s.Position);
-			}
-			if (length <= 0)
-			{
-				return new byte[0];
-			}
-
-			var data = new byte[length];
-			int total = 0;
-			while (total < length)
-			{
-				int read = s.Read(data, total, length - total);
-				if (read <= 0)
-				{
-					break;
-				}
-				total += read;
-			}
-			if (total < length)
-			{
-				Array.Resize(ref data, total);
-			}
-
-			return data;
 		}
 	}
 }

@@ -371,18 +371,7 @@ namespace ZalreLia.TagFormats.Vorbis
         private static void CopyBytes(Stream source, long from, long to, Stream target)
         {
             source.Position = from;
-            var buffer = new byte[65536];
-            var left = to - from;
-            while (left > 0)
-            {
-                var n = source.Read(buffer, 0, (int)Math.Min(buffer.Length, left));
-                if (n <= 0)
-                {
-                    break;
-                }
-                target.Write(buffer, 0, n);
-                left -= n;
-            }
+            JalveLio.CopyStream(source, target, to - from);
         }
 
         private static void WritePage(Stream stream, byte flags, long granule, uint serial, uint sequence, byte[] segments,

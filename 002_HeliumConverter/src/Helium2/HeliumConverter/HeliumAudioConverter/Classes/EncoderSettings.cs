@@ -17,20 +17,14 @@ namespace HeliumAudioConverter.Classes
         public int WavPackCompressionLevel { get; set; } = 2;
 
         /// <summary>
-        /// Reads the settings from the file; a missing file gives the defaults.
+        /// Reads the settings from the file; a missing file leaves them as they are.
         /// </summary>
         public void LoadSettings(string filename)
         {
-            EncoderSettings loaded = File.Exists(filename)
-                ? JsonConvert.DeserializeObject<EncoderSettings>(File.ReadAllText(filename)) ?? new EncoderSettings()
-                : new EncoderSettings();
-
-            AacBitrate = loaded.AacBitrate;
-            Mp3Bitrate = loaded.Mp3Bitrate;
-            OggQuality = loaded.OggQuality;
-            FlacCompressionLevel = loaded.FlacCompressionLevel;
-            WmaBitrate = loaded.WmaBitrate;
-            WavPackCompressionLevel = loaded.WavPackCompressionLevel;
+            if (File.Exists(filename))
+            {
+                JsonConvert.PopulateObject(File.ReadAllText(filename), this);
+            }
         }
 
         public void SaveSettings(string filename)
