@@ -43,7 +43,15 @@ namespace ZalreLia.Example
 			var factory = new IMAudioFileFactory(settings, new CustomFieldMapper(), null);
 			if (args[0] == "write")
 			{
-				Write((IMAudioFile)factory.Load(filename), filename, args.Skip(2));
+				try
+				{
+					Write((IMAudioFile)factory.Load(filename), filename, args.Skip(2));
+				}
+				catch (ArgumentException e)
+				{
+					Console.WriteLine(e.Message);
+					return 1;
+				}
 			}
 			Print((IMAudioFile)factory.Load(filename), Console.Out);
 			return 0;

@@ -70,6 +70,16 @@ namespace ZalreLia.Tests
 			Assert.Equal(OperatingSystem.IsWindows() ? 0 : 1, Program.Main(new[] { "read", FacadeTests.Copy("tagged.wma") }));
 		}
 
+		// The example refuses an unknown field before it writes anything.
+		[Fact]
+		public void TheExampleRefusesAnUnknownFieldAndLeavesTheFile()
+		{
+			string filename = FacadeTests.Copy("alltags.mp3");
+			byte[] before = File.ReadAllBytes(filename);
+			Assert.Equal(1, Program.Main(new[] { "write", filename, "Title=X", "Bogus=1" }));
+			Assert.Equal(before, File.ReadAllBytes(filename));
+		}
+
 		[Theory]
 		[InlineData(true)]
 		[InlineData(false)]

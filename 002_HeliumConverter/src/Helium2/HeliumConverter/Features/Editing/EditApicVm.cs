@@ -210,10 +210,27 @@ namespace Helium.App.Features.Editing
 
         private void addPictureExecute(object param)
         {
+            Microsoft.Win32.OpenFileDialog dialog = new Microsoft.Win32.OpenFileDialog {
+                Filter = "Pictures|*.jpg;*.jpeg;*.png;*.bmp;*.gif",
+                Multiselect = true
+            };
+            if (dialog.ShowDialog() != true) {
+                return;
+            }
+
+            foreach (string file in dialog.FileNames) {
+                string copy = Path.Combine(HacGlobal.Instance.TempPath, Guid.NewGuid() + Path.GetExtension(file));
+                File.Copy(file, copy);
+                AddPictureFromFile(copy);
+            }
         }
 
         private void editPictureExecute(object param)
         {
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(SelectedItem.Filename) {
+                Verb = "edit",
+                UseShellExecute = true
+            })?.Dispose();
         }
 
         private void deletePictureExecute(object param)
@@ -225,14 +242,41 @@ namespace Helium.App.Features.Editing
 
         private void savePictureExecute(object param)
         {
+            string extension = Path.GetExtension(SelectedItem.Filename);
+            Microsoft.Win32.SaveFileDialog dialog = new Microsoft.Win32.SaveFileDialog {
+                DefaultExt = extension,
+                Filter = $"*{extension}|*{extension}"
+            };
+            if (dialog.ShowDialog() == true) {
+                File.Copy(SelectedItem.Filename, dialog.FileName, true);
+            }
         }
 
         private void pastePictureExecute(object param)
         {
+            if (!System.Windows.Clipboard.ContainsImage()) {
+                return;
+            }
+
+            string filename = Path.Combine(HacGlobal.Instance.TempPath, Guid.NewGuid() + ".png");
+            PngBitmapEncoder encoder = new PngBitmapEncoder();
+            encoder.Frames.Add(BitmapFrame.Create(System.Windows.Clipboard.GetImage()));
+            using (FileStream stream = new FileStream(filename, FileMode.Create)) {
+                encoder.Save(stream);
+            }
+
+            AddPictureFromFile(filename);
         }
 
         private void downloadPictureExecute(object param)
         {
+            DownloadFileProgressWindow window = new DownloadFileProgressWindow {
+                DownloadUrl = System.Windows.Clipboard.GetText()
+            };
+            window.ShowDialog();
+            if (!string.IsNullOrEmpty(window.LocalFilename)) {
+                AddPictureFromFile(window.LocalFilename);
+            }
         }
 
 
