@@ -1149,7 +1149,7 @@ namespace ZalreLia.TagFormats
                 SetDate("TAGGING_TIME", taggingTime);
                 return;
             }
-            SetDate("TAGGING_TIME", taggingTime);
+            SetString("TAGGING_TIME", string.Empty);
         }
 
         public void SetReleaseDate(IMDate releaseDate)

@@ -107,7 +107,7 @@ namespace ZalreLia.AudioFormats.Wave
                         }
                         else
                         {
-                            reader.BaseStream.Position += header.Size;
+                            reader.BaseStream.Position += header.Size + (header.Size & 1);
                         }
                     }
                 }
@@ -123,9 +123,8 @@ namespace ZalreLia.AudioFormats.Wave
         {
             var tempFile = Path.GetTempFileName();
             var hasInfoList = false;
-            var fs = new FileStream(tempFile, FileMode.Create);
-            var wave = new FileStream(filename, FileMode.Open);
-
+            using (var fs = new FileStream(tempFile, FileMode.Create))
+            using (var wave = new FileStream(filename, FileMode.Open))
             using (var writer = new BinaryWriter(fs, Encoding.UTF8, true))
             {
                 using (var reader = new BinaryReader(wave, Encoding.UTF8, true))
@@ -141,13 +140,13 @@ namespace ZalreLia.AudioFormats.Wave
                                 var header = new WaveChunkHeader();
                                 header.LoadFromStream(reader);
 
-                                if (header.Size == 0)
+                                if (header.Size == -1)
                                     break;
 
                                 if (header.Header != ListId)
                                 {
                                     header.SaveToStream(writer);
-                                    var buffer = new byte[header.Size];
+                                    var buffer = new byte[header.Size + (header.Size & 1)];
                                     wave.Read(buffer, 0, buffer.Length);
                                     fs.Write(buffer, 0, buffer.Length);
                                     continue;
@@ -214,8 +213,13 @@ namespace ZalreLia.AudioFormats.Wave
                     }
                 }
 
-            fs.Close();
-            wave.Close();
+            if (!_validHeader)
+            {
+                File.Delete(tempFile);
+                if (changedReadOnlyAttribute)
+                    JalveLio.AddReadOnlyAttribute(filename);
+                throw new InvalidDataException("Not a WAVE file: " + filename);
+            }
 
             // Keep the original creation time if needed
             if (!updateFileTime)
@@ -294,11 +298,14 @@ namespace ZalreLia.AudioFormats.Wave
                         var chunkHeader = new WaveChunkHeader();
                         chunkHeader.LoadFromStream(reader);
 
+                        if (chunkHeader.Size == -1)
+                            break;
+
                         if (chunkHeader.Header != ListId)
                         {
                             // Write other chunks
                             chunkHeader.SaveToStream(writer);
-                            var buffer = new byte[chunkHeader.Size];
+                            var buffer = new byte[chunkHeader.Size + (chunkHeader.Size & 1)];
                             wave.Read(buffer, 0, buffer.Length);
                             fs.Write(buffer, 0, buffer.Length);
                             continue;
@@ -332,6 +339,12 @@ namespace ZalreLia.AudioFormats.Wave
                     fs.Position = 4;
                     writer.Write(_riffSize);
                 }
+            }
+
+            if (!_validHeader)
+            {
+                File.Delete(tempFile);
+                throw new InvalidDataException("Not a WAVE file: " + filename);
             }
 
             File.Delete(filename);

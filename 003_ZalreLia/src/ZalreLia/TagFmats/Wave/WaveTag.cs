@@ -659,7 +659,7 @@ namespace ZalreLia.TagFormats.Wave
             if (this.iimTagSettings != null && this.iimTagSettings.SaveTaggingTime)
                 this.setStringContent("TDTG", JalveLio.GetDateTimeStringForSave(taggingTime, false));
             else
-                this.setStringContent("TDTG", JalveLio.GetDateTimeStringForSave(taggingTime, false));
+                this.setStringContent("TDTG", string.Empty);
         }
 
         public void SetReleaseDate(IMDate releaseDate) { this.setIntContent("ICRD", releaseDate.Year); }

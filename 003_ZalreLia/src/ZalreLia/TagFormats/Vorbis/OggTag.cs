@@ -57,6 +57,7 @@ namespace ZalreLia.TagFormats.Vorbis
             {
                 var reuseTime = _settings == null || _settings.UpdateFileTimeOnSave;
                 var fileMadeTime = File.GetCreationTime(filename);
+                var fileChangedTime = File.GetLastWriteTime(filename);
 
                 using (var fs = new FileStream(filename, FileMode.Open, FileAccess.ReadWrite, FileShare.Read, 65536))
                 {
@@ -95,6 +96,7 @@ namespace ZalreLia.TagFormats.Vorbis
                 if (!reuseTime)
                 {
                     File.SetCreationTime(filename, fileMadeTime);
+                    File.SetLastWriteTime(filename, fileChangedTime);
                 }
             }
             finally

@@ -47,7 +47,7 @@ namespace ZalreLia.TagFormats.Wave
             stream.Write(b, 0, b.Length);
             using (BinaryWriter writer = new BinaryWriter(stream, System.Text.Encoding.UTF8, true))
             {
-                var siz = (Content.Length + 1);
+                var siz = (System.Text.Encoding.UTF8.GetByteCount(Content) + 1);
                 writer.Write(siz);
             }
             b = System.Text.Encoding.UTF8.GetBytes(Content);
@@ -95,10 +95,9 @@ namespace ZalreLia.TagFormats.Wave
 
         protected override long getFrameSize()
         {
-            byte[] enc = Encoding.Default.GetBytes(this.Content);
-            string valueStr = System.Text.Encoding.UTF8.GetString(enc);
+            byte[] enc = Encoding.UTF8.GetBytes(this.Content);
 
-            long size = Key.Length + 4 + valueStr.Length + 1; //the key + four for indicating size of comment +the actual comment size + the null comment terminator
+            long size = Key.Length + 4 + enc.Length + 1; //the key + four for indicating size of comment +the actual comment size + the null comment terminator
 
             if (isTwoByteField())
             {
@@ -114,7 +113,7 @@ namespace ZalreLia.TagFormats.Wave
         /// <returns></returns>
         private bool isTwoByteField()
         {
-            return Content.Length % 2 != 1;
+            return Encoding.UTF8.GetByteCount(Content) % 2 != 1;
         }
     }
 }
