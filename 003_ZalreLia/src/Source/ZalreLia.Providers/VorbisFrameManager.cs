@@ -41,7 +41,7 @@ namespace ZalreLia.Helpers
 			}
 			catch
 			{
-
+				throw;
 			}
 		}
 	}

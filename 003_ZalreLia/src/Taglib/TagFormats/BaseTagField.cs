@@ -9,7 +9,7 @@ namespace ZalreLia.TagFormats
         }
 
         protected virtual long getFrameSize() { return 0; }
-        protected virtual bool getExists() { return false; }
+        protected virtual bool getExists() { return exists; }
 
         private string key = string.Empty;
         private bool exists = false;

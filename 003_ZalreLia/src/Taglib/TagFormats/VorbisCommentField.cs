@@ -37,7 +37,7 @@ namespace ZalreLia.TagFormats
 				if (index > -1)
 				{
 					string key = all.Substring(0,index);
-					Key = key.Trim().ToUpper();
+					Key = key.Trim().ToUpperInvariant();
 					string content = all.Substring(index+1);
 					SetContent(content);
 				}

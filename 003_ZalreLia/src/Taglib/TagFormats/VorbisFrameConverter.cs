@@ -285,7 +285,7 @@ namespace ZalreLia.TagFormats
 				{
 					"ENCODED-BY",
 					"ENCODED BY",
-					"ENCODED BY"
+					"ENCODEDBY"
 				};
 
 			 LyricistList = new List<string>

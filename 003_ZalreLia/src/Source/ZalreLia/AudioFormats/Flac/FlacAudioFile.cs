@@ -235,7 +235,7 @@ namespace ZalreLia.AudioFormats.Flac
 		{
 			get
 			{
-				return this._frameTypeList.Any(x => x.FrameType == 4);
+				return this._frameTypeList.Any(x => x.FrameType == 2);
 			}
 		}
 
@@ -472,12 +472,18 @@ namespace ZalreLia.AudioFormats.Flac
 					flacHeader.LoadFromStream(fs);
 				}
 
+				// The Vorbis comment follows STREAMINFO, so STREAMINFO is written without the last-block flag
+				byte streamInfoHeader = flacHeader.MetaDataBlockHeader[0];
+				flacHeader.MetaDataBlockHeader[0] &= 0x7F;
 				flacHeader.SaveToStream(bw.BaseStream);
+				flacHeader.MetaDataBlockHeader[0] = streamInfoHeader;
 
 				offsetFirstFrame = fs.Position;
 
                 var vorbisTagHasPicture = vorbisTag.HasPictures;
-			    var originalHasUnknown = originalHasUnknownBlocks;
+			    // Application, seektable and cue sheet blocks are copied as they are, along with the unknown blocks
+			    var copiedBlocks = numberOfUnknownBlocks + _frameTypeList.Count(x => x.FrameType == 2 || x.FrameType == 3 || x.FrameType == 5);
+			    var originalHasUnknown = copiedBlocks > 0;
 			    var originalHasPaddingOrVorbisTagPicture = originalHasPadding || vorbisTagHasPicture;
 
 				if (flacHeader.StreamMarker == "fLaC")
@@ -573,9 +579,9 @@ namespace ZalreLia.AudioFormats.Flac
 						bw.Write(paddingData, 0, paddingData.Length);
 					}
 
-					if (originalHasUnknownBlocks)
+					if (originalHasUnknown)
 					{
-						//// Append unknown block
+						//// Append the copied blocks
 						fs.Position = offsetFirstFrame;
 						blockType[0] = flacHeader.MetaDataBlockHeader[0];
 
@@ -603,7 +609,7 @@ namespace ZalreLia.AudioFormats.Flac
 							else //OTHER
 							{
 								unknownBlockCount++;
-								if (unknownBlockCount == numberOfUnknownBlocks)
+								if (unknownBlockCount == copiedBlocks)
 								{
 									blockType[0] = (byte)(blockId + 128);
 								}
@@ -663,7 +669,12 @@ namespace ZalreLia.AudioFormats.Flac
 			}
 			catch
 			{
-				File.Delete(tmpFile);
+				// Once the original is deleted, the temp file holds the only copy
+				if (File.Exists(filename))
+				{
+					File.Delete(tmpFile);
+				}
+				throw;
 			}
 		}
 
@@ -804,24 +815,13 @@ namespace ZalreLia.AudioFormats.Flac
 			
 			var newTagSize = vorbisTag.Size + 4 + vorbisTag.PictureSize + _seekTableSize + _cueSheetSize + _appDataSize;
 			var newPaddingSize = _originalTagSize + _paddingSize + 4 - newTagSize - 4; // - 4 for the padding marker?
-			if (!vorbisTag.HasPictures)
-			{
-				if (_paddingSize == 0 && _pictureOffsets.Count == 0)
-				{
-					newPaddingSize -= 4;
-				}
-				else if (_paddingSize == 0 && _pictureOffsets.Count > 1)
-				{
-					newPaddingSize = newPaddingSize + (_pictureOffsets.Count * 4);
-				}
-				else if (_paddingSize > 0)
-				{
-					newPaddingSize = newPaddingSize + (_pictureOffsets.Count * 4);
-				}
-			}
 
 			using (FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.ReadWrite))
 			{
+				// The FLAC stream starts behind an ID3v2 tag, if the file has one
+				Id3V2Tag id3V2Tag = new Id3V2Tag(_iimTagSettings, new Mocks.CustomFieldMapper());
+				id3V2Tag.LoadFromStream(fs, filename, SeekOrigin.Current);
+				fs.Position = id3V2Tag.Size;
 				flacHeader.LoadFromStream(fs);
 
                 var hasVorbisTagPictures = vorbisTag.HasPictures;
@@ -894,7 +894,7 @@ namespace ZalreLia.AudioFormats.Flac
 		    var existingTagSized = _originalTagSize + _paddingSize + 4;
 
             // if this new tag would fit in the current frame allocation
-		    if (newTagSize <= existingTagSized && _paddingOffsets.Count == 1)
+		    if (newTagSize <= existingTagSized && _paddingOffsets.Count == 1 && _cueSheetSize == 0 && !originalHasUnknownBlocks)
 		    {
                 if (_logger != null)
                 {
@@ -942,11 +942,17 @@ namespace ZalreLia.AudioFormats.Flac
 						flacHeader.LoadFromStream(fs);
 					}
 
+					// The Vorbis comment follows STREAMINFO, so STREAMINFO is written without the last-block flag
+					byte streamInfoHeader = flacHeader.MetaDataBlockHeader[0];
+					flacHeader.MetaDataBlockHeader[0] &= 0x7F;
 					flacHeader.SaveToStream(bw.BaseStream);
+					flacHeader.MetaDataBlockHeader[0] = streamInfoHeader;
 					offsetFirstFrame = fs.Position;
                     
 				    bool hasVorbisTagPicture = vorbisTag.HasPictures;
-				    bool originalHasUnknown = originalHasUnknownBlocks;
+				    // Application, seektable and cue sheet blocks are copied as they are, along with the unknown blocks
+				    int copiedBlocks = numberOfUnknownBlocks + _frameTypeList.Count(x => x.FrameType == 2 || x.FrameType == 3 || x.FrameType == 5);
+				    bool originalHasUnknown = copiedBlocks > 0;
                     bool originalHasPaddingOrVorbisTagPicture = originalHasPadding || hasVorbisTagPicture;
 					
 					if (flacHeader.StreamMarker == "fLaC")
@@ -1004,9 +1010,9 @@ namespace ZalreLia.AudioFormats.Flac
 							WritePadding(bw.BaseStream, PaddingSize, isLast);
 						}
 
-						if (originalHasUnknownBlocks)
+						if (originalHasUnknown)
 						{
-							//// Append unknown block
+							//// Append the copied blocks
 							fs.Position = offsetFirstFrame;
 							blockType[0] = flacHeader.MetaDataBlockHeader[0];
 							while (((blockType[0] & 0x80) == 0) && (fs.Position < streamLength))
@@ -1033,7 +1039,7 @@ namespace ZalreLia.AudioFormats.Flac
 								else //OTHER
 								{
 									unknownBlockCount++;
-									if (unknownBlockCount == numberOfUnknownBlocks)
+									if (unknownBlockCount == copiedBlocks)
 									{
 										blockType[0] = (byte)(blockId + 128);
 									}
@@ -1094,7 +1100,12 @@ namespace ZalreLia.AudioFormats.Flac
 			}
 			catch
 			{
-				File.Delete(tmpFile);
+				// Once the original is deleted, the temp file holds the only copy
+				if (File.Exists(filename))
+				{
+					File.Delete(tmpFile);
+				}
+				throw;
 			}
 		}
 
@@ -1117,9 +1128,9 @@ namespace ZalreLia.AudioFormats.Flac
 					byte[] array = new byte[blockLength];
 					fs.Write(array, 0, array.Length);
 
-					// Set the actual block header to be a padding tag
+					// Set the actual block header to be a padding tag, keeping its last-block flag
 					fs.Position = offset - 4;
-					fs.WriteByte(0x1);
+					fs.WriteByte((byte)(0x1 | (data[0] & 0x80)));
 				}
 			}
 		}
