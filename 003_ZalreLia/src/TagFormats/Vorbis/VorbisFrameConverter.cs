@@ -203,7 +203,7 @@ namespace ZalreLia.TagFormats.Vorbis
             ComposerList = new List<string> {"COMPOSER"};
             ConductorList = new List<string> {"CONDUCTOR"};
             CopyrightList = new List<string> {"COPYRIGHT"};
-            EncodedByList = new List<string> {"ENCODED-BY", "ENCODED BY", "ENCODED BY"};
+            EncodedByList = new List<string> {"ENCODED-BY", "ENCODED BY", "ENCODEDBY"};
             LyricistList = new List<string> {"LYRICIST"};
             MoodList = new List<string> {"MOOD"};
             OriginalFilenameList = new List<string> {"ORIGINALFILENAME", "H2_ORIGINAL_FILENAME"};

@@ -34,7 +34,7 @@ namespace ZalreLia.TagFormats.Vorbis
                 if (delimiter > -1)
                 {
                     var keyData = frameText.Substring(0, delimiter);
-                    Key = keyData.Trim().ToUpper();
+                    Key = keyData.Trim().ToUpperInvariant();
                     var contentData = frameText.Substring(delimiter + 1);
                     SetContent(contentData);
                 }

@@ -46,7 +46,7 @@ namespace ZalreLia.TagFormats.Vorbis
             pictureSize = Id3V2Helpers.GetId3V2SizeFromStream(stream);
 
             if (pictureSize < 0)
-                return;
+                pictureSize = 0;
             pictureData = new byte[pictureSize];
             stream.Read(pictureData, 0, pictureSize);
         }
