@@ -4,7 +4,7 @@ namespace ZalreLia.TagFormats
     {
         protected override bool getExists() { return genreIndex != 0xff; }
 
-        byte genreIndex = 0;
+        byte genreIndex = 0xff;
 
         public byte GenreIndex
         {

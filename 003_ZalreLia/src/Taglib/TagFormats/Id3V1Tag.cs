@@ -148,7 +148,7 @@ namespace ZalreLia.TagFormats
 
                 if (titleFrame.Exists)
                 {
-                    writer.Write(Encoding.ASCII.GetBytes(TrimToLength(titleFrame.Content, 30)));
+                    writer.Write(Encoding.GetEncoding("iso-8859-1").GetBytes(TrimToLength(titleFrame.Content, 30)));
                 }
                 else
                 {
@@ -157,7 +157,7 @@ namespace ZalreLia.TagFormats
 
                 if (artistFrame.Exists)
                 {
-                    writer.Write(Encoding.ASCII.GetBytes(TrimToLength(artistFrame.Content, 30)));
+                    writer.Write(Encoding.GetEncoding("iso-8859-1").GetBytes(TrimToLength(artistFrame.Content, 30)));
                 }
                 else
                 {
@@ -166,7 +166,7 @@ namespace ZalreLia.TagFormats
 
                 if (albumFrame.Exists)
                 {
-                    writer.Write(Encoding.ASCII.GetBytes(TrimToLength(albumFrame.Content, 30)));
+                    writer.Write(Encoding.GetEncoding("iso-8859-1").GetBytes(TrimToLength(albumFrame.Content, 30)));
                 }
                 else
                 {
@@ -186,7 +186,7 @@ namespace ZalreLia.TagFormats
                 {
                     if (commentFrame.Exists)
                     {
-                        writer.Write(Encoding.ASCII.GetBytes(TrimToLength(commentFrame.Content, 28)));
+                        writer.Write(Encoding.GetEncoding("iso-8859-1").GetBytes(TrimToLength(commentFrame.Content, 28)));
                     }
                     else
                     {
@@ -200,7 +200,7 @@ namespace ZalreLia.TagFormats
                 {
                     if (commentFrame.Exists)
                     {
-                        writer.Write(Encoding.ASCII.GetBytes(TrimToLength(commentFrame.Content, 30)));
+                        writer.Write(Encoding.GetEncoding("iso-8859-1").GetBytes(TrimToLength(commentFrame.Content, 30)));
                     }
                     else
                     {
@@ -795,7 +795,7 @@ namespace ZalreLia.TagFormats
         public string MultipleArtists => string.Empty;
         public List<IMPictureFrame> Pictures => null;
         public IMDate OriginalRecordingDate => default(IMDate);
-        public IMDate RecordingDate => default(IMDate);
+        public IMDate RecordingDate => yearFrame.Exists ? new IMDate { Year = yearFrame.Content } : default(IMDate);
         public IMDate TaggingTime => default(IMDate);
         public IMDate ReleaseDate => new IMDate { Year = yearFrame.Content };
         public string Puid => string.Empty;

@@ -55,6 +55,9 @@ namespace Helium.App.Dialogs
                 LocalFilename = string.Empty;
                 MessageBox.Show("Could not download update, try again later.");
             }
+            finally {
+                wc.Dispose();
+            }
         }
     }
 }

@@ -87,12 +87,17 @@ namespace Helium.App.Dialogs
             try {
                 ((IEncoderSettingsPage)Frame.NavigationService.Content).SaveSettings();
             }
-            catch { }
+            catch {
+                MessageBox.Show("Unable to save settings");
+                return;
+            }
 
             try {
                 ServiceLocator.Instance.Resolve<IEncoderSettings>().SaveSettings(filename);
             }
-            catch { }
+            catch {
+                MessageBox.Show("Unable to save settings");
+            }
         }
 
         private void ButtonBase_OnClick(object sender, RoutedEventArgs e)

@@ -177,7 +177,7 @@ namespace Helium.App.Features.Editing
 
                     BitmapFrame bitmapFrame =
                         BitmapFrame.Create(new Uri(vm.Filename), BitmapCreateOptions.DelayCreation,
-                            BitmapCacheOption.None);
+                            BitmapCacheOption.OnLoad);
 
                     vm.Width = bitmapFrame.PixelWidth;
                     vm.Height = bitmapFrame.PixelHeight;
@@ -197,14 +197,19 @@ namespace Helium.App.Features.Editing
             vm.Filename = filename;
             vm.PictureType = IMPictureTypes.Other;
 
-            BitmapFrame bitmapFrame =
-                BitmapFrame.Create(new Uri(vm.Filename), BitmapCreateOptions.DelayCreation, BitmapCacheOption.None);
+            try {
+                BitmapFrame bitmapFrame =
+                    BitmapFrame.Create(new Uri(vm.Filename), BitmapCreateOptions.DelayCreation, BitmapCacheOption.OnLoad);
 
-            vm.Width = bitmapFrame.PixelWidth;
-            vm.Height = bitmapFrame.PixelHeight;
+                vm.Width = bitmapFrame.PixelWidth;
+                vm.Height = bitmapFrame.PixelHeight;
 
-            pictures.Add(vm);
-            OnPropertyChanged(()=>Pictures);
+                pictures.Add(vm);
+                OnPropertyChanged(()=>Pictures);
+            }
+            catch (FileFormatException) { }
+            catch (NotSupportedException) { }
+            catch (UriFormatException) { }
         }
         #endregion
 
