@@ -68,10 +68,11 @@ namespace ZalreLia.TagFormats.ID3v2
                         Content = JalveLio.GetFixedSizeString(stream, (int)frameSize - 1);
                     }
 
+                    var untrimmed = Content;
                     Content = Content.Trim('\0', ' ');
                     if (!string.IsNullOrEmpty(Content) && Content != "\0")
                     {
-                        if (Content.Length > 6 && frameSize > 5 && Content[0] == 0 && Content[1] == 0 && Content[3] == 1 && Content[4] == 255 && Content[5] == 0 && Content[6] == 254)
+                        if (untrimmed.Length > 6 && frameSize > 5 && untrimmed[0] == 0 && untrimmed[1] == 0 && untrimmed[3] == 1 && untrimmed[4] == 255 && untrimmed[5] == 0 && untrimmed[6] == 254)
                         {
                             stream.Position = pos + 4;
                             var bufferx = new byte[frameSize - 1];
@@ -114,6 +115,10 @@ namespace ZalreLia.TagFormats.ID3v2
                                 Content = JalveLio.GetFixedSizeStringUnicode(stream, (int)frameSize - 1);
                             }
                         }
+                        else if (idx == 0xFE)
+                        {
+                            Content = JalveLio.GetFixedSizeUnicodeStringWithEndianCheck(stream, (int)frameSize - 1);
+                        }
                         else
                         {
                             Content = JalveLio.GetFixedSizeString(stream, (int)frameSize - 1);
@@ -139,6 +144,7 @@ namespace ZalreLia.TagFormats.ID3v2
 
         public override void SaveToStream(Stream stream, Id3V2TagModes modes, IIMTagSettings session)
         {
+            var content = Content;
             if (Key == "TDRC" && !modes.SaveId3V24 && IsMp3File)
             {
                 Key = "TYER";
@@ -159,7 +165,7 @@ namespace ZalreLia.TagFormats.ID3v2
                 }
             }
             base.SaveToStream(stream, modes, session);
-            if (modes.SaveInUnicode)
+            if (modes.SaveInUnicode || !modes.SaveId3V24)
             {
                 textEncoding = Id3V2TextEncoding.Unicode;
             }
@@ -169,11 +175,12 @@ namespace ZalreLia.TagFormats.ID3v2
             }
             stream.WriteByte((byte)textEncoding);
             Id3V2Helpers.WriteEncodedString(stream, Content, textEncoding);
+            Content = content;
         }
 
         protected override void updateTagSize(Id3V2TagModes modes)
         {
-            if (modes.SaveInUnicode)
+            if (modes.SaveInUnicode || !modes.SaveId3V24)
             {
                 frameSize = 1 + Content.GetLengthOfUnicodeBOMString(false);
             }
@@ -293,7 +300,7 @@ namespace ZalreLia.TagFormats.ID3v2
                     unsynchronization = JalveLio.GetBit(flags, 7);
                     extendedHeader = JalveLio.GetBit(flags, 6);
                     experimental = JalveLio.GetBit(flags, 5);
-                    footerPresent = JalveLio.GetBit(flags, 4) && JalveLio.GetBit(flags, 3) && JalveLio.GetBit(flags, 2) && JalveLio.GetBit(flags, 0);
+                    footerPresent = JalveLio.GetBit(flags, 4);
                     byte[] sizeBuffer = new byte[4];
                     sizeBuffer = reader.ReadBytes(4);
                     tagSize = Id3V2Helpers.ConvertToSyncSafeInteger(sizeBuffer);

@@ -256,9 +256,8 @@ namespace ZalreLia
             for (int i = 0; i < len; i++)
             {
                 char c = data[i];
-                if (c == 0 && c > 250)
+                if (c != 0)
                 {
-                    // this should never happen!
                     sb.Append(c);
                 }
             }
@@ -513,7 +512,7 @@ namespace ZalreLia
             int taggerStringLength = utf16Bytes.Length;
             if (utf16Bytes.Length > 1)
             {
-                if (utf16Bytes[0] != 0xFF && utf16Bytes[1] != 0xEF)
+                if (!(utf16Bytes[0] == 0xFF && utf16Bytes[1] == 0xFE))
                 {
                     taggerStringLength += 2;
                 }

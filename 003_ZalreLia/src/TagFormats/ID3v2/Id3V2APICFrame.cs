@@ -345,6 +345,8 @@ namespace ZalreLia.TagFormats.ID3v2
                 else
                     frameSize += JalveLio.GetZeroStringLength(Description);
             }
+            else if (JalveLio.ContainsUnicodeCharacter(Description))
+                frameSize += JalveLio.GetLengthOfUnicodeBOMString(Description, true);
             else
                 frameSize += JalveLio.GetZeroStringLength(Description);
 

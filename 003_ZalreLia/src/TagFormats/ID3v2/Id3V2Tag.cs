@@ -128,13 +128,12 @@ namespace ZalreLia.TagFormats.ID3v2
 
         public void SaveToStream(Stream stream)
         {
-            ApplyHeliumRatingToMmjbFrame();
-
             AdjustSortOrderFieldsForSave();
 
             ConvertReleaseTypeToITunes();
 
             ClearMmjbFields();
+            ApplyHeliumRatingToMmjbFrame();
             CleanupOldFields();
 
             var extension = string.Empty;
@@ -2212,13 +2211,13 @@ namespace ZalreLia.TagFormats.ID3v2
                 {
                     if (_iimTagSettings.ForceRatingUserId != -1)
                     {
-                        var user = _iimTagSettings.UserManager.GetUserById(_iimTagSettings.ForceRatingUserId);
-                        saveFrame = frames.FirstOrDefault(k => k.EMail == user.UserName);
+                        var user = _iimTagSettings.UserManager?.GetUserById(_iimTagSettings.ForceRatingUserId);
+                        saveFrame = frames.FirstOrDefault(k => k.EMail == (user != null ? user.UserName : "Default"));
                     }
                     else if (_iimTagSettings.IsDefaultUser) 
                     {
-                        saveFrame = frames.FirstOrDefault();
-                        if (saveFrame == null)
+                        saveFrame = frames.FirstOrDefault(k => k.EMail == "Default");
+                        if (saveFrame == null && _iimTagSettings.UserManager != null)
                         {
                             foreach (var mapping in _iimTagSettings.UserManager.GetDefaultUser().Mappings)
                             {

@@ -159,7 +159,7 @@ namespace ZalreLia.TagFormats.ID3v2
 
                         if (secondLanguageByte != 0)
                         {
-                            int len = textEncoding == Id3V2TextEncoding.ASCII ? JalveLio.GetZeroStringLength(Description) : JalveLio.GetZeroStringLengthUtf8(Description);
+                            int len = textEncoding == Id3V2TextEncoding.ASCII ? JalveLio.GetZeroStringLength(data) : JalveLio.GetZeroStringLengthUtf8(data);
                             descriptionLength = (int)frameSize - 3 - len; //this is the length of the actual content of comment
                             if (descriptionLength > 0 && descriptionLength < ((frameSize - 4) + 1))
                             {
@@ -240,7 +240,7 @@ namespace ZalreLia.TagFormats.ID3v2
                 Description = "-";
             }
 
-            if (modes.SaveInUnicode)
+            if (modes.SaveInUnicode || !modes.SaveId3V24)
             {
                 textEncoding = Id3V2TextEncoding.Unicode;
             }
@@ -253,7 +253,7 @@ namespace ZalreLia.TagFormats.ID3v2
             stream.WriteByte((byte)textEncoding);
 
             //write language
-            if (Language == null)
+            if (string.IsNullOrEmpty(Language))
             {
                 Language = "ENG";
             }
@@ -273,7 +273,7 @@ namespace ZalreLia.TagFormats.ID3v2
                 description = "-";
             }
             frameSize = 4;//encoding + 3 byte language
-            if (modes.SaveInUnicode)
+            if (modes.SaveInUnicode || !modes.SaveId3V24)
             {
                 frameSize += JalveLio.GetLengthOfUnicodeBOMString(description, true) + JalveLio.GetLengthOfUnicodeBOMString(Content, false);
             }
