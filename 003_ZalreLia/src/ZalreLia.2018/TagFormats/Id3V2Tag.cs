@@ -115,7 +115,7 @@ namespace ZalreLia.TagFormats
                 {
                     TagModes.TrueId3V24 = _majorVersion == 4;
 
-                    if (_id3V2InternalHeader.Experimental)
+                    if (_id3V2InternalHeader.ExtendedHeader)
                     {
                         reader.BaseStream.Seek(Id3V2ExtendedHeader.Decode(stream), SeekOrigin.Current);
                     }
@@ -136,10 +136,10 @@ namespace ZalreLia.TagFormats
 
         public void SaveToStream(Stream stream)
         {
+            ClearMmjbFields();
             ApplyHeliumRatingToMmjbFrame();
             AdjustSortOrderFieldsForSave();
             ConvertReleaseTypeToITunes();
-            ClearMmjbFields();
             CleanupOldFields();
 
             // Make sure we are in ID3v2.3 mode for certain file types
@@ -602,7 +602,7 @@ namespace ZalreLia.TagFormats
                     }
                 }
 
-                return commentCount > 0;
+                return commentCount > 1;
             }
         }
 
@@ -1235,7 +1235,7 @@ namespace ZalreLia.TagFormats
                     if (frame is TextInformationFrame textFrame)
                     {
                         string frameKey = Encoding.ASCII.GetString(textFrame.FrameId.Data);
-                        string frameContent = textFrame.Text.First();
+                        string frameContent = textFrame.Text.FirstOrDefault();
                         if (!string.IsNullOrEmpty(frameContent))
                         {
                             Id3V2TextFrame textTag = new Id3V2TextFrame

@@ -47,7 +47,7 @@ namespace ZalreLia.TagFormats.Lyrics3
             string beginOfStream = "LYRICSBEGIN";
             //move to after LYRICSBEGIN
             stream.Seek(beginOfStream.Length, SeekOrigin.Current);
-            while (stream.Position < stream.Length - 15)
+            while (stream.Position < offsetInStream + tagSize - 15)
             {
                 string key = getFrameName(stream);
                 if (isValidFrame(key) == true)
@@ -86,10 +86,11 @@ namespace ZalreLia.TagFormats.Lyrics3
                 if (result)
                 {
                     tagSize += 15; //Compensate for ending
+                    stream.Seek(-tagSize, SeekOrigin.Current);
+                    offsetInStream = (int)stream.Position;
+                    internalDecode(stream);
                 }
-                stream.Seek(-tagSize, SeekOrigin.Current);
-                offsetInStream = (int)stream.Position;
-                internalDecode(stream);
+                exists = result;
             }
         }
 

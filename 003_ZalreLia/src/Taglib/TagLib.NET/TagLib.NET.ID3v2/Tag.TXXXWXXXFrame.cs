@@ -103,7 +103,7 @@ namespace ZalreLia.TagFormats.ID3v2
                         {
                             Description = JalveLio.GetNullTerminatedString(stream);
 
-                            actualSizeLeft = (int)frameSize - Description.Length + 1;
+                            actualSizeLeft = (int)frameSize - Description.Length - 1;
                         }
 
                         textEncoding = stream.ReadByte();

@@ -69,8 +69,7 @@ namespace ZalreLia.TagFormats {
                     this.unsynchronization = JalveLio.GetBit ( tempByte, 7 );
                     this.extendedHeader = JalveLio.GetBit ( tempByte, 6 );
                     this.experimental = JalveLio.GetBit ( tempByte, 5 );
-                    this.footerPresent = JalveLio.GetBit ( tempByte, 4 ) && JalveLio.GetBit ( tempByte, 3 )
-                        && JalveLio.GetBit ( tempByte, 2 ) && JalveLio.GetBit ( tempByte, 0 );
+                    this.footerPresent = JalveLio.GetBit ( tempByte, 4 );
                     byte[] buffer = new byte[4];
                     buffer = reader.ReadBytes ( 4 );
                     this.tagSize = Id3V2Helpers.ConvertToSyncSafeInteger ( buffer );

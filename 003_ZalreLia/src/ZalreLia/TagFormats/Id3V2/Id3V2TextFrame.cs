@@ -52,10 +52,11 @@ namespace ZalreLia.TagFormats {
                     Content = JalveLio.GetFixedSizeString ( stream, (int) frameSize - 1 );
 
                 }
+                string untrimmed = Content;
                 Content = Content.Trim ( '\0', ' ' );
                 if( !string.IsNullOrEmpty ( Content ) && Content != "\0" ) {
-                    if( Content[0] == 0 && Content[1] == 0 && Content[3] == 1 && Content[4] == 255 && Content[5] == 0
-                        && Content[6] == 254 ) {
+                    if( untrimmed.Length > 6 && untrimmed[0] == 0 && untrimmed[1] == 0 && untrimmed[3] == 1 && untrimmed[4] == 255
+                        && untrimmed[5] == 0 && untrimmed[6] == 254 ) {
                         stream.Position = afterEncPos + 4;
                         var buffer = new byte[frameSize - 1];
                         stream.Read ( buffer, 0, (int) frameSize - 1 - 4 );
@@ -133,7 +134,9 @@ namespace ZalreLia.TagFormats {
         }
 
         public override void SaveToStream( Stream stream, Id3V2TagModes modes, IIMTagSettings session ) {
-            // save to id3v23 frame version
+            string savedKey = Key;
+            string savedContent = Content;
+            // save to id3v23 frame version, for this save only
             if( Key == "TDRC" && !modes.SaveId3V24 && IsMp3File ) {
                 Key = "TYER";
             }
@@ -158,6 +161,8 @@ namespace ZalreLia.TagFormats {
             }
             stream.WriteByte ( (byte) this.textEncoding );
             Id3V2Helpers.WriteEncodedString ( stream, this.Content, this.textEncoding );
+            Key = savedKey;
+            SetContent ( savedContent );
         }
 
         protected override void updateTagSize( Id3V2TagModes modes ) {

@@ -130,7 +130,7 @@ namespace ZalreLia.TagFormats
                         Description += JalveLio.GetNullTerminatedString(stream);
                     }
 
-                    if (Description != String.Empty && Description[0] == 0xFF && Description[1] == 0xD8 &&
+                    if (Description.Length > 3 && Description[0] == 0xFF && Description[1] == 0xD8 &&
                         Description[2] == 0xFF && Description[3] == 0xE0)
                     {
                         // Whoopsie, that fake was not meant to be :(
@@ -287,6 +287,10 @@ namespace ZalreLia.TagFormats
                 {
                     frameSize += JalveLio.GetZeroStringLength(Description);
                 }
+            }
+            else if (JalveLio.ContainsUnicodeCharacter(Description))
+            {
+                frameSize += JalveLio.GetLengthOfUnicodeBOMString(Description, true);
             }
             else
             {

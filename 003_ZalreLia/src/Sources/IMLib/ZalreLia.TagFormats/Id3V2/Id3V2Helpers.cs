@@ -37,7 +37,7 @@ namespace ZalreLia.TagFormats
                         return;
                     }
                     
-                    if (bytes[0] != 0xFF && bytes[1] != 0xEF)
+                    if (bytes[0] != 0xFF || bytes[1] != 0xFE)
                     {
                         var l = Encoding.Unicode.GetPreamble();
                         stream.Write(l, 0, l.Length);
@@ -157,7 +157,7 @@ namespace ZalreLia.TagFormats
                 res = res.Trim();
                 if (res != tempGenre)
                 {
-                    result += res + ", ";
+                    result += tempGenre + ", ";
                 }
                 else
                 {
