@@ -106,10 +106,11 @@ namespace ZalreLia.TagFormats.ID3v2
                         TagModes.TrueId3V24 = false;
 
 
-                    if (_id3V2InternalHeader.Experimental)
+                    if (_id3V2InternalHeader.ExtendedHeader)
                     {
                         var extHeaderSize = Id3V2ExtendedHeader.Decode(stream);
-                        reader.BaseStream.Seek(extHeaderSize, SeekOrigin.Current);
+                        // Decode has read 10 bytes; the size counts itself in v2.4, not in v2.3
+                        reader.BaseStream.Seek(extHeaderSize - (_majorVersion == 3 ? 16 : 20), SeekOrigin.Current);
                     }
 
                     if ((_majorVersion == 3) || (_majorVersion == 4))
@@ -568,7 +569,7 @@ namespace ZalreLia.TagFormats.ID3v2
                         commList++;
                 }
 
-                return commList > 0;
+                return commList > 1;
             }
         }
 

@@ -117,7 +117,7 @@ namespace ZalreLia.TagFormats
 
                     if (_id3V2InternalHeader.ExtendedHeader)
                     {
-                        reader.BaseStream.Seek(Id3V2ExtendedHeader.Decode(stream), SeekOrigin.Current);
+                        reader.BaseStream.Seek(Id3V2ExtendedHeader.Decode(stream) - (_majorVersion == 3 ? 16 : 20), SeekOrigin.Current); // Decode has read 10 bytes; the size counts itself in v2.4, not in v2.3
                     }
 
                     if (_majorVersion == 3 || _majorVersion == 4)
