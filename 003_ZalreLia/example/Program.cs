@@ -127,7 +127,7 @@ namespace ZalreLia.Example
 			}
 			else if (type != typeof(string))
 			{
-				argument = Enum.TryParse(type, value, out var parsed) ? parsed : Convert.ChangeType(value, type);
+				argument = type.IsEnum && Enum.TryParse(type, value, out var parsed) ? parsed : Convert.ChangeType(value, type);
 			}
 			method.Invoke(setter, new[] { argument });
 		}
@@ -162,39 +162,44 @@ namespace ZalreLia.Example
 				}
 			}
 
-			switch (file.ActiveFileType)
+			try
 			{
-				case AudioFileTypes.FLAC:
-					file.WriteVorbisTagForFlacFileFromId3V2Cache(filename, cacheName, file.VorbisTag.Exists ? file.VorbisTag.VendorName : VorbisConstants.VORBIS_OGG_VENDOR);
-					break;
-				case AudioFileTypes.OGG:
-					file.WriteOggTagFromId3V2Cache(filename, cacheName);
-					break;
-				case AudioFileTypes.WAV:
-					file.WriteWaveTagFromId3V2Cache(filename, cacheName);
-					break;
-				case AudioFileTypes.WMA:
-					file.WriteWmaTagFromId3V2Cache(filename, cacheName);
-					break;
-				case AudioFileTypes.MP4:
-					file.WriteM4ATagToFileFromID3v2Tag(filename, cacheName);
-					break;
-				case AudioFileTypes.AIF:
-					file.WriteId3TagsForAiffFileFromId3v2Cache(filename, cacheName);
-					break;
-				case AudioFileTypes.WV:
-				case AudioFileTypes.APE:
-				case AudioFileTypes.MPC:
-					file.WriteAPETagToFileFromID3v2Tag(filename, id3V1CacheName, cacheName, Path.ChangeExtension(cacheName, ".ape2"));
-					break;
-				default:
-					file.WriteId3TagsForMpegFileFromId3v2Cache(filename, cacheName, id3V1CacheName, lyrics3CacheName);
-					break;
+				switch (file.ActiveFileType)
+				{
+					case AudioFileTypes.FLAC:
+						file.WriteVorbisTagForFlacFileFromId3V2Cache(filename, cacheName, file.VorbisTag.Exists ? file.VorbisTag.VendorName : VorbisConstants.VORBIS_OGG_VENDOR);
+						break;
+					case AudioFileTypes.OGG:
+						file.WriteOggTagFromId3V2Cache(filename, cacheName);
+						break;
+					case AudioFileTypes.WAV:
+						file.WriteWaveTagFromId3V2Cache(filename, cacheName);
+						break;
+					case AudioFileTypes.WMA:
+						file.WriteWmaTagFromId3V2Cache(filename, cacheName);
+						break;
+					case AudioFileTypes.MP4:
+						file.WriteM4ATagToFileFromID3v2Tag(filename, cacheName);
+						break;
+					case AudioFileTypes.AIF:
+						file.WriteId3TagsForAiffFileFromId3v2Cache(filename, cacheName);
+						break;
+					case AudioFileTypes.WV:
+					case AudioFileTypes.APE:
+					case AudioFileTypes.MPC:
+						file.WriteAPETagToFileFromID3v2Tag(filename, id3V1CacheName, cacheName, Path.ChangeExtension(cacheName, ".ape2"));
+						break;
+					default:
+						file.WriteId3TagsForMpegFileFromId3v2Cache(filename, cacheName, id3V1CacheName, lyrics3CacheName);
+						break;
+				}
 			}
-
-			foreach (var name in new[] { cacheName, id3V1CacheName, lyrics3CacheName, Path.ChangeExtension(cacheName, ".ape2") })
+			finally
 			{
-				File.Delete(name);
+				foreach (var name in new[] { cacheName, id3V1CacheName, lyrics3CacheName, Path.ChangeExtension(cacheName, ".ape2") })
+				{
+					File.Delete(name);
+				}
 			}
 		}
 	}

@@ -21,7 +21,7 @@ namespace WeltaVan.Pictures
             var png = new byte[] { 0x89, 0x50, 0x4e, 0x47 };
             var tiff = new byte[] { 0x49, 0x49, 0x2a };
             var tiff2 = new byte[] { 0x4D, 0x4D, 0x2a };
-            var jpeg = new byte[] { 0xff, 0xd8, 0xff, 0xe0 };
+            var jpeg = new byte[] { 0xff, 0xd8, 0xff };
             var jpeg2 = new byte[] { 0xff, 0xd8, 0xff, 0xe1 };
 
             bool jpeg2check = jpeg2.SequenceEqual(bytes.Take(jpeg2.Length));
@@ -72,7 +72,7 @@ namespace WeltaVan.Pictures
             switch (format)
             {
                 case ImageFormat.bmp:
-                    mime = "image/bitmap";
+                    mime = "image/bmp";
                     break;
                 case ImageFormat.gif:
                     mime = "image/gif";

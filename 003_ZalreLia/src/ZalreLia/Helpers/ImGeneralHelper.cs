@@ -154,7 +154,10 @@ namespace ZalreLia.Helpers
                 newSource.LoadFile(id3V2CacheName, false);
             }
             apeTag.ClearFrames();
-            apeCacheName = Path.ChangeExtension(id3V2CacheName, ".ape2");
+            if (string.IsNullOrEmpty(apeCacheName))
+            {
+                apeCacheName = Path.ChangeExtension(id3V2CacheName, ".ape2");
+            }
             JalveLio.SetTagFieldsFromGetter(newSource.Id3V2Tag, apeTag);
             var apeCache = new FileStream(apeCacheName, FileMode.Create);
             apeTag.SaveToStream(apeCache);
@@ -707,7 +710,7 @@ namespace ZalreLia.Helpers
                 }
                 if (source.APEv2Tag.Exists)
                 {
-                    if (!source.ValviDexSettings.DoNotClearApeTagsWhenSavingId3v2)
+                    if (source.ValviDexSettings == null || !source.ValviDexSettings.DoNotClearApeTagsWhenSavingId3v2)
                     {
                         source.APEv2Tag.ClearAllExceptReplayGain();
                     }
@@ -755,6 +758,7 @@ namespace ZalreLia.Helpers
                 {
                     fs.Write(id3V1Cache, 0, id3V1Cache.Length);
                 }
+                fs.SetLength(fs.Position);
                 fs.Close();
             }
 

@@ -91,9 +91,8 @@ namespace ZalreLia.AudioFormats.WavPack
 			if (duration > 0)
 			{
 				bitrate = (int)Math.Round(actualMusicBytes * 8.0 / (duration / 1000.0));
+				bitrate /= 1000000;
 			}
-
-			bitrate /= 1000000;
 		}
 
 		public void LoadFromStream(Stream stream, string filename, int offset = 0)
@@ -109,7 +108,7 @@ namespace ZalreLia.AudioFormats.WavPack
 
 			using (BinaryReader reader = new BinaryReader(stream, Encoding.ASCII, true))
 			{
-				stream.Position = 0x22;
+				stream.Position = offset + 0x22;
 
 				//  RIFF chunk header
 				var riffChunk = new WavPackChunk();

@@ -23,7 +23,7 @@ namespace ZalreLia.TagFormats.Wma
 
         // WM/ atributel from WMT SDK
         public const string WMF_ALBUM_ARTIST = "WM/AlbumArtist";
-        public const string WMF_ALBUM_COVER_URL = "AM/AlbumCoverURL";
+        public const string WMF_ALBUM_COVER_URL = "WM/AlbumCoverURL";
         public const string WMF_ALBUM_TITLE = "WM/AlbumTitle";
         public const string WMF_AUDIO_FILE_URL = "WM/AudioFileURL";
         public const string WMF_AUDIO_SOURCE_URL = "WM/AudioSourceURL";
