@@ -617,7 +617,7 @@ namespace ZalreLia
                     mimeType = "image/jpg";
                     break;
                 case "bmp":
-                    mimeType = "image/bitmap";
+                    mimeType = "image/bmp";
                     break;
                 case "png":
                     mimeType = "image/png";

@@ -42,6 +42,7 @@ namespace ZalreLia.Helpers
                 reuseTime = source.ValviDexSettings.UpdateFileTimeOnSave;
             }
             DateTime fileMadeTime = File.GetCreationTime(filename);
+            DateTime fileChangedTime = File.GetLastWriteTime(filename);
             FileInfo fif = new FileInfo(apeCacheFile);
             long apeFileSize = fif.Length;
             FileInfo fi = new FileInfo(filename);
@@ -107,6 +108,7 @@ namespace ZalreLia.Helpers
             if (!reuseTime)
             {
                 File.SetCreationTime(filename, fileMadeTime);
+                File.SetLastWriteTime(filename, fileChangedTime);
             }
         }
 
@@ -669,6 +671,7 @@ namespace ZalreLia.Helpers
                 }
             }
             DateTime fileMadeTime = File.GetCreationTime(filename);
+            DateTime fileChangedTime = File.GetLastWriteTime(filename);
             if (needsRebuild)
             {
                 byte[] audioData = null;
@@ -765,6 +768,7 @@ namespace ZalreLia.Helpers
             if (!reuseTime)
             {
                 File.SetCreationTime(filename, fileMadeTime);
+                File.SetLastWriteTime(filename, fileChangedTime);
             }
 
             if (wasRemoved)
