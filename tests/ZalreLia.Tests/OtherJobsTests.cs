@@ -34,6 +34,7 @@ namespace ZalreLia.Tests
 		[Theory]
 		[InlineData("alltags.mp3", false, "All Title", null, 0, 0)]
 		[InlineData("alltags.mp3", true, "Ape Title", null, 0, 0)]
+		[InlineData("id3v23-cover.mp3", true, "Song Title", 3, 2004, 1)]
 		[InlineData("picture.flac", false, "Flac Title", 4, 1999, 1)]
 		[InlineData("tagged.ogg", false, "Ogg Title", 3, 2001, 0)]
 		[InlineData("info.wav", false, "Wave Title", null, 0, 0)]

@@ -647,10 +647,20 @@ namespace ZalreLia.Helpers
 					if (giveApePriority)
 					{
 						result = ape;
+
+						if (result == null || result.Count == 0)
+						{
+							result = id3v2;
+						}
 					}
 					else
 					{
 						result = id3v2;
+
+						if (result == null || result.Count == 0)
+						{
+							result = ape;
+						}
 					}
 
 					if (result == null || result.Count == 0)

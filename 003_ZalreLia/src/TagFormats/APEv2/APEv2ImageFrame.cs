@@ -12,8 +12,8 @@ namespace ZalreLia.TagFormats.APEv2
         public IMPictureTypes PictureType { get; private set; }
         
         private string getFileExtension() {
-          if (PictureData != null && PictureData.Length != 0) {
-            if (PictureData[0] == 0xFF && PictureData[1] == 0xD8 && PictureData[2] == 0xFF && PictureData[3] == 0xE0)
+          if (PictureData != null && PictureData.Length >= 4) {
+            if (PictureData[0] == 0xFF && PictureData[1] == 0xD8 && PictureData[2] == 0xFF)
             {
               return "jpg";
             }
@@ -28,7 +28,7 @@ namespace ZalreLia.TagFormats.APEv2
         }
 
         protected override bool getExists() {
-            return PictureData.Length != 0;
+            return PictureData != null && PictureData.Length != 0;
         }
 
         public override void LoadFromStream(Stream stream, bool unsynchroization = false)

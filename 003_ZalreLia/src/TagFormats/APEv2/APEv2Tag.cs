@@ -131,6 +131,7 @@ namespace ZalreLia.TagFormats.APEv2
                 {
                     stream.Seek(-_tagSize, SeekOrigin.Current);
                     _offsetInStream = stream.Position;
+                    _validHeader = true;
                 }
                 if (_validHeader)
                 {
@@ -357,6 +358,7 @@ namespace ZalreLia.TagFormats.APEv2
         {
             var keepTheseFields = new List<string>() {"REPLAYGAIN_ALBUM_GAIN", "REPLAYGAIN_ALBUM_PEAK", "REPLAYGAIN_TRACK_GAIN", "REPLAYGAIN_TRACK_PEAK", "MP3GAIN_ALBUM_MINMAX", "MP3GAIN_MINMAX"};
 
+            SetPictures(new List<IMPictureFrame>());
             foreach (BaseTagField field in _frameList)
                 if (keepTheseFields.IndexOf(field.Key.ToUpperInvariant()) == -1)
                     ((APEv2TextFrame) field).Content = string.Empty;
@@ -1024,7 +1026,7 @@ namespace ZalreLia.TagFormats.APEv2
         #region Set Properties
         private void setString(string key, string content)
         {
-            BaseTagField frame = _frameList.FirstOrDefault(k => k.Key == key);
+            BaseTagField frame = _frameList.FirstOrDefault(k => k.Key.Equals(key, StringComparison.InvariantCultureIgnoreCase));
             if (frame != null)
                 ((APEv2TextFrame)frame).Content = content;
             else
@@ -1240,6 +1242,7 @@ namespace ZalreLia.TagFormats.APEv2
             if (!string.IsNullOrEmpty(ratingsString))
                 ratingsString = ratingsString.Substring(0, ratingsString.Length - 1);
             setString("H2_Rating", ratingsString);
+            ConvertRatings();
         }
 
         public void SetObscure(int obscure)

@@ -23,7 +23,7 @@ namespace ZalreLia.TagFormats.M4A {
             //20 bytes for the first 2 strut barts = 8 bytes header, 4 bytes 0 padding
             // = 8 + 8 + 4 bytes for the last 2
             //8 bytes for the last 2 strut barts = 8 bytes header
-            frameSize = 20 + Namespace.Length + 8 + 4 + Description.Length + 8 + 8 + txt.Length;
+            frameSize = 20 + Encoding.UTF8.GetByteCount(Namespace) + 8 + 4 + Encoding.UTF8.GetByteCount(Description) + 8 + 8 + txt.Length;
 
             return frameSize;
         }
@@ -32,12 +32,12 @@ namespace ZalreLia.TagFormats.M4A {
             int size = readAtomSize(stream, 12); //is the size of the entire mean frame
             M4AHelpers.GetString(stream, 4); //atom descriptor
             stream.Position += 4; //4 bytes of 0x00
-            Namespace = M4AHelpers.GetString(stream, (size - 8) - 4); //& get the mean "domain" string
+            Namespace = M4AHelpers.GetStringUtf8(stream, (size - 8) - 4); //& get the mean "domain" string
 
             size = readAtomSize(stream, 12); //is the size of the entire name frame
             M4AHelpers.GetString(stream, 4); //atom descriptor
             stream.Position += 4; //4 bytes of 0x00
-            Description = M4AHelpers.GetString(stream, (size - 8) - 4); //free format "---- iTunNorm" description
+            Description = M4AHelpers.GetStringUtf8(stream, (size - 8) - 4); //free format "---- iTunNorm" description
 
             //next is the size of the metadata string
             size = readAtomSize(stream, 16);
@@ -60,7 +60,7 @@ namespace ZalreLia.TagFormats.M4A {
             M4AHelpers.WriteAtomHeader(stream, Key, (int)FrameSize);
 
             int zero = 0;
-            int size = Namespace.Length + 8 + 4;
+            int size = Encoding.UTF8.GetByteCount(Namespace) + 8 + 4;
             string mean = "mean";
             M4AHelpers.WriteBigEndian(stream, size);
             byte[] bmean = Encoding.UTF8.GetBytes(mean);
@@ -71,7 +71,7 @@ namespace ZalreLia.TagFormats.M4A {
             stream.Write(bspace, 0, bspace.Length);
 
             //and the content description
-            size = Description.Length + 8 + 4;
+            size = Encoding.UTF8.GetByteCount(Description) + 8 + 4;
             string name = "name";
             M4AHelpers.WriteBigEndian(stream, size);
             bmean = Encoding.UTF8.GetBytes(name);

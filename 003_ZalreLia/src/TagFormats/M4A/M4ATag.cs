@@ -368,6 +368,10 @@ namespace ZalreLia.TagFormats.M4A
                         tagAtom.LoadFromStream(stream, false);
                         _atomList.Add(tagAtom);
                     }
+                    else
+                    {
+                        stream.Position = atomStart + atom.Size;
+                    }
                 }
                 else if (M4AHelpers.IsInt16Atom(atom.Name))
                 {
@@ -813,7 +817,7 @@ namespace ZalreLia.TagFormats.M4A
 
         public string AudioFileUrl
         {
-            get { return getString("surl"); }
+            get { return getString("furl"); }
         }
 
         public string OriginalLyricist
@@ -960,26 +964,26 @@ namespace ZalreLia.TagFormats.M4A
             }
         }
 
-        public string CustomTagField1 => GetCustomField("hcf1", _customFieldMapper?.CustomFieldMap1);
+        public string CustomTagField1 => GetCustomField(_customFieldMapper?.CustomFieldMap1, "hcf1");
 
-        public string CustomTagField2 => GetCustomField("hcf2", _customFieldMapper?.CustomFieldMap2);
+        public string CustomTagField2 => GetCustomField(_customFieldMapper?.CustomFieldMap2, "hcf2");
 
-        public string CustomTagField3 => GetCustomField("hcf3", _customFieldMapper?.CustomFieldMap3);
+        public string CustomTagField3 => GetCustomField(_customFieldMapper?.CustomFieldMap3, "hcf3");
 
-        public string CustomTagField4 => GetCustomField("hcf4", _customFieldMapper?.CustomFieldMap4);
+        public string CustomTagField4 => GetCustomField(_customFieldMapper?.CustomFieldMap4, "hcf4");
 
-        public string CustomTagField5 => GetCustomField("hcf5", _customFieldMapper?.CustomFieldMap5);
+        public string CustomTagField5 => GetCustomField(_customFieldMapper?.CustomFieldMap5, "hcf5");
 
-        public string CustomTagField6 => GetCustomField("hcf6", _customFieldMapper?.CustomFieldMap6);
+        public string CustomTagField6 => GetCustomField(_customFieldMapper?.CustomFieldMap6, "hcf6");
 
-        public string CustomTagField7 => GetCustomField("hcf7", _customFieldMapper?.CustomFieldMap7);
+        public string CustomTagField7 => GetCustomField(_customFieldMapper?.CustomFieldMap7, "hcf7");
 
-        public string CustomTagField8 => GetCustomField("hcf8", _customFieldMapper?.CustomFieldMap8);
+        public string CustomTagField8 => GetCustomField(_customFieldMapper?.CustomFieldMap8, "hcf8");
 
-        public string CustomTagField9 => GetCustomField("hcf9", _customFieldMapper?.CustomFieldMap9);
+        public string CustomTagField9 => GetCustomField(_customFieldMapper?.CustomFieldMap9, "hcf9");
 
         public string CustomTagField10 =>
-            GetCustomField("hcfx", _customFieldMapper?.CustomFieldMap10);
+            GetCustomField(_customFieldMapper?.CustomFieldMap10, "hcfx");
 
         public string InitialKey
         {
@@ -1380,6 +1384,7 @@ namespace ZalreLia.TagFormats.M4A
             }
 
             this.SetString("h2ra", value);
+            ConvertRatings();
         }
 
         public void SetObscure(int obscure)
@@ -1658,6 +1663,11 @@ namespace ZalreLia.TagFormats.M4A
 
             foreach (var imPictureFrame in pictures)
             {
+                if (imPictureFrame.Data == null && !File.Exists(imPictureFrame.LocalFile))
+                {
+                    continue;
+                }
+
                 var pictureContainerAtom = new M4APictureContainerAtom("covr");
                 var pictureAtom = new M4APictureAtom("data");
                 pictureAtom.MapFromIMPictureFrame(imPictureFrame);

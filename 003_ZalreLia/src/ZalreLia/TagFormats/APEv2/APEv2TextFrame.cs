@@ -40,6 +40,9 @@ namespace ZalreLia.TagFormats.APEv2
                 //once, so large images are skipped, and tag reading is complete
                 //Our limit is actually set to 1048576
                 if (_tagLength > 1048576) {
+                    reader.ReadInt32();
+                    JalveLio.GetNullTerminatedString(reader.BaseStream);
+                    stream.Seek(_tagLength, SeekOrigin.Current);
                     Content = string.Empty;
                     Key = string.Empty;
                     return;
