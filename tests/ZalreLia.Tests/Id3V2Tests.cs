@@ -90,7 +90,7 @@ namespace ZalreLia.Tests
 			Assert.Equal(("120", reloaded), (tag.Bpm, Load(saved, modes, settings).Bpm));
 		}
 
-		// Saving as ID3v2.3 without Unicode: only the encodings 0 and 1 exist in that version.
+		// Saving text, comment and user text frames as ID3v2.3 without Unicode: only the encodings 0 and 1 exist in that version.
 		[Fact]
 		public void Id3V23TextAndCommentFramesUseAnEncodingOfThatVersion()
 		{
@@ -98,11 +98,12 @@ namespace ZalreLia.Tests
 			var tag = Load(Tag(("TIT2", Bytes(0, "Title"))), modes);
 			tag.SetTitle("Новое название");
 			tag.SetCatalogNumber("CAT-1");
+			tag.SetPartOfSeries("Часть 1");
 			var saved = Save(tag);
 			var text = Encoding.Latin1.GetString(saved);
-			Assert.Equal((3, 1, 1), (saved[3], saved[text.IndexOf("TIT2") + 10], saved[text.IndexOf("COMM") + 10]));
+			Assert.Equal((3, 1, 1, 1), (saved[3], saved[text.IndexOf("TIT2") + 10], saved[text.IndexOf("COMM") + 10], saved[text.IndexOf("TXXX") + 10]));
 			var back = Load(saved, modes);
-			Assert.Equal(("Новое название", "CAT-1"), (back.Title, back.CatalogNumber));
+			Assert.Equal(("Новое название", "CAT-1", "Часть 1"), (back.Title, back.CatalogNumber, back.PartOfSeries));
 		}
 
 		// Saving a picture without Unicode whose description needs it: the frame size counts what is written.

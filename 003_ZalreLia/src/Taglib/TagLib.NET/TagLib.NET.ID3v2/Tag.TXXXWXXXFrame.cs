@@ -128,7 +128,7 @@ namespace ZalreLia.TagFormats.ID3v2
         public override void SaveToStream(Stream stream, Id3V2TagModes modes, IIMTagSettings session)
         {
             base.SaveToStream(stream, modes, session);
-            if (modes.SaveInUnicode)
+            if (modes.SaveInUnicode || !modes.SaveId3V24)
             {
                 textEncoding = Id3V2TextEncoding.Unicode;
             }
@@ -151,7 +151,7 @@ namespace ZalreLia.TagFormats.ID3v2
         protected override void updateTagSize(Id3V2TagModes modes)
         {
             frameSize = 1;
-            if (modes.SaveInUnicode)
+            if (modes.SaveInUnicode || !modes.SaveId3V24)
             {
                 if (Key == "WXXX")
                 {
