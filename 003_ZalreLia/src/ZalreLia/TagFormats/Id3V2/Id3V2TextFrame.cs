@@ -153,7 +153,7 @@ namespace ZalreLia.TagFormats {
                 }
             }
             base.SaveToStream ( stream, modes, session );
-            if( modes.SaveInUnicode ) {
+            if( modes.SaveInUnicode || !modes.SaveId3V24 ) {
                 this.textEncoding = Id3V2TextEncoding.Unicode;
             }
             else {
@@ -166,7 +166,7 @@ namespace ZalreLia.TagFormats {
         }
 
         protected override void updateTagSize( Id3V2TagModes modes ) {
-            if( modes.SaveInUnicode ) {
+            if( modes.SaveInUnicode || !modes.SaveId3V24 ) {
                 frameSize = 1 + JalveLio.GetLengthOfUnicodeBOMString ( Content, false );
             }
             else {
