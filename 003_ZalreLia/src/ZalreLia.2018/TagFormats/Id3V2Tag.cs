@@ -2376,15 +2376,15 @@ namespace ZalreLia.TagFormats
                     if (_iimTagSettings.ForceRatingUserId != -1)
                     {
                         // This won't work if there is more than one POPM frame for the user account.
-                        var user = _iimTagSettings.UserManager.GetUserById(_iimTagSettings.ForceRatingUserId);
-                        frame = controlList.FirstOrDefault((Id3V2POPMFrame k) => k.EMail == user.UserName);
+                        var user = _iimTagSettings.UserManager?.GetUserById(_iimTagSettings.ForceRatingUserId);
+                        frame = controlList.FirstOrDefault((Id3V2POPMFrame k) => k.EMail == (user != null ? user.UserName : "Default"));
                     }
                     else
                     {
                         if (_iimTagSettings.IsDefaultUser)
                         {
-                            frame = controlList.FirstOrDefault();
-                            if (frame == null)
+                            frame = controlList.FirstOrDefault((Id3V2POPMFrame k) => k.EMail == "Default");
+                            if (frame == null && _iimTagSettings.UserManager != null)
                             {
                                 foreach (string mapping in _iimTagSettings.UserManager.GetDefaultUser().Mappings)
                                 {
