@@ -551,10 +551,11 @@ namespace ZalreLia.TagFormats.M4A
 
         private string GetCustomField(string key, string key2)
         {
-            var result = getString(key);
-            if (string.IsNullOrEmpty(result) && !string.IsNullOrEmpty(key2))
+            // the mapped key, where one is set, is the one the setter writes
+            var result = string.IsNullOrEmpty(key2) ? string.Empty : getString(key2);
+            if (string.IsNullOrEmpty(result))
             {
-                result = getString(key2);
+                result = getString(key);
             }
 
             return result;
@@ -964,26 +965,26 @@ namespace ZalreLia.TagFormats.M4A
             }
         }
 
-        public string CustomTagField1 => GetCustomField(_customFieldMapper?.CustomFieldMap1, "hcf1");
+        public string CustomTagField1 => GetCustomField("hcf1", _customFieldMapper?.CustomFieldMap1);
 
-        public string CustomTagField2 => GetCustomField(_customFieldMapper?.CustomFieldMap2, "hcf2");
+        public string CustomTagField2 => GetCustomField("hcf2", _customFieldMapper?.CustomFieldMap2);
 
-        public string CustomTagField3 => GetCustomField(_customFieldMapper?.CustomFieldMap3, "hcf3");
+        public string CustomTagField3 => GetCustomField("hcf3", _customFieldMapper?.CustomFieldMap3);
 
-        public string CustomTagField4 => GetCustomField(_customFieldMapper?.CustomFieldMap4, "hcf4");
+        public string CustomTagField4 => GetCustomField("hcf4", _customFieldMapper?.CustomFieldMap4);
 
-        public string CustomTagField5 => GetCustomField(_customFieldMapper?.CustomFieldMap5, "hcf5");
+        public string CustomTagField5 => GetCustomField("hcf5", _customFieldMapper?.CustomFieldMap5);
 
-        public string CustomTagField6 => GetCustomField(_customFieldMapper?.CustomFieldMap6, "hcf6");
+        public string CustomTagField6 => GetCustomField("hcf6", _customFieldMapper?.CustomFieldMap6);
 
-        public string CustomTagField7 => GetCustomField(_customFieldMapper?.CustomFieldMap7, "hcf7");
+        public string CustomTagField7 => GetCustomField("hcf7", _customFieldMapper?.CustomFieldMap7);
 
-        public string CustomTagField8 => GetCustomField(_customFieldMapper?.CustomFieldMap8, "hcf8");
+        public string CustomTagField8 => GetCustomField("hcf8", _customFieldMapper?.CustomFieldMap8);
 
-        public string CustomTagField9 => GetCustomField(_customFieldMapper?.CustomFieldMap9, "hcf9");
+        public string CustomTagField9 => GetCustomField("hcf9", _customFieldMapper?.CustomFieldMap9);
 
         public string CustomTagField10 =>
-            GetCustomField(_customFieldMapper?.CustomFieldMap10, "hcfx");
+            GetCustomField("hcfx", _customFieldMapper?.CustomFieldMap10);
 
         public string InitialKey
         {
