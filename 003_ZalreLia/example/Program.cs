@@ -134,8 +134,8 @@ namespace ZalreLia.Example
 
 		public static void Write(IMAudioFile file, string filename, IEnumerable<string> assignments)
 		{
-			var cache = new Id3V2Tag(file.ValviDexSettings, file.CustomFieldMapper) { TagModes = ImGeneralHelper.DefaultTagModes };
-			JalveLio.SetTagFieldsFromGetter(MainTag(file), cache);
+			var cache = new Id3V2Tag(file.TagSettings, file.CustomFieldMapper) { TagModes = ImGeneralHelper.DefaultTagModes };
+			CommonHelpers.SetTagFieldsFromGetter(MainTag(file), cache);
 			foreach (var assignment in assignments)
 			{
 				int split = assignment.IndexOf('=');

@@ -39,7 +39,7 @@ namespace ZalreLia.Tests
 		public void DatesAndTrackNumbersParseEveryFormTheTagsWrite()
 		{
 			var year = new IMDate();
-			year.Populate(JalveLio.GetDateTimeStringForSave(new IMDate { Year = 1999 }));
+			year.Populate(CommonHelpers.GetDateTimeStringForSave(new IMDate { Year = 1999 }));
 			Assert.Equal((1999, 0), (year.Year, year.Month));
 
 			var bad = new IMDate();
@@ -75,7 +75,7 @@ namespace ZalreLia.Tests
 			{
 				string key = TagHelpers.PictureTypeDisplayName((IMPictureTypes)type);
 				Assert.Equal((IMPictureTypes)type, TagHelpers.GetPictureTypeFromString(key.ToUpperInvariant()));
-				Assert.True(JalveLio.IsPicture(key));
+				Assert.True(CommonHelpers.IsPicture(key));
 			}
 			Assert.Equal(IMPictureTypes.Other, TagHelpers.GetPictureTypeFromString("Cover Art (Unknown)"));
 		}
@@ -83,14 +83,14 @@ namespace ZalreLia.Tests
 		[Fact]
 		public void FileNameGivesItsFileTypeWhateverAliasNamesIt()
 		{
-			Assert.Equal(AudioFileTypes.M4A, JalveLio.ActiveFileTypeFromFilename("a.m4a"));
-			Assert.Equal(AudioFileTypes.Mp4Aac, JalveLio.ActiveFileTypeFromFilename("a.M4P"));
-			Assert.Equal(AudioFileTypes.Flac, JalveLio.ActiveFileTypeFromFilename("a.fla"));
-			Assert.Equal(AudioFileTypes.WavPack, JalveLio.ActiveFileTypeFromFilename("a.wv"));
-			Assert.Equal(AudioFileTypes.MpcMusepack, JalveLio.ActiveFileTypeFromFilename("a.mp+"));
-			Assert.Equal(AudioFileTypes.AIF, JalveLio.ActiveFileTypeFromFilename("a.aifc"));
-			Assert.Equal(AudioFileTypes.ID32, JalveLio.ActiveFileTypeFromFilename("cache.id32"));
-			Assert.Equal(AudioFileTypes.UNKNOWN, JalveLio.ActiveFileTypeFromFilename("a.txt"));
+			Assert.Equal(AudioFileTypes.M4A, CommonHelpers.ActiveFileTypeFromFilename("a.m4a"));
+			Assert.Equal(AudioFileTypes.Mp4Aac, CommonHelpers.ActiveFileTypeFromFilename("a.M4P"));
+			Assert.Equal(AudioFileTypes.Flac, CommonHelpers.ActiveFileTypeFromFilename("a.fla"));
+			Assert.Equal(AudioFileTypes.WavPack, CommonHelpers.ActiveFileTypeFromFilename("a.wv"));
+			Assert.Equal(AudioFileTypes.MpcMusepack, CommonHelpers.ActiveFileTypeFromFilename("a.mp+"));
+			Assert.Equal(AudioFileTypes.AIF, CommonHelpers.ActiveFileTypeFromFilename("a.aifc"));
+			Assert.Equal(AudioFileTypes.ID32, CommonHelpers.ActiveFileTypeFromFilename("cache.id32"));
+			Assert.Equal(AudioFileTypes.UNKNOWN, CommonHelpers.ActiveFileTypeFromFilename("a.txt"));
 			Assert.NotEqual(AudioFileTypes.MP4, AudioFileTypes.M4P);
 		}
 	}

@@ -70,7 +70,7 @@ namespace ZalreLia.Tests
 			string filename = Copy("id3v24.mp3");
 			var file = Load(filename);
 			var cache = new Id3V2Tag(Settings, new CustomFieldMapper()) { TagModes = ImGeneralHelper.DefaultTagModes };
-			JalveLio.SetTagFieldsFromGetter(file.Id3V2Tag, cache);
+			CommonHelpers.SetTagFieldsFromGetter(file.Id3V2Tag, cache);
 			cache.SetTitle("From a stream");
 			var stream = new MemoryStream();
 			cache.SaveToStream(stream);

@@ -98,8 +98,8 @@ namespace ZalreLia.Tests
 			byte[] id3V2 = behindId3V2 ? Convert.FromHexString("4944330400000000000E5449543200000004000003496433") : new byte[0];
 			File.WriteAllBytes(filename, id3V2.Concat(File.ReadAllBytes(filename)).ToArray());
 			var file = FacadeTests.Load(filename);
-			var cache = new Id3V2Tag(file.ValviDexSettings, file.CustomFieldMapper) { TagModes = ImGeneralHelper.DefaultTagModes };
-			JalveLio.SetTagFieldsFromGetter(Program.MainTag(file), cache);
+			var cache = new Id3V2Tag(file.TagSettings, file.CustomFieldMapper) { TagModes = ImGeneralHelper.DefaultTagModes };
+			CommonHelpers.SetTagFieldsFromGetter(Program.MainTag(file), cache);
 			cache.SetTitle("Kept");
 			if (removePictures)
 			{

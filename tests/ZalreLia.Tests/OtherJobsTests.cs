@@ -30,7 +30,7 @@ namespace ZalreLia.Tests
 			return output.ToString();
 		}
 
-		// ValviDexFieldHelper: each switch must take the branch of the loaded file's type, whatever alias names it.
+		// TagFieldHelper: each switch must take the branch of the loaded file's type, whatever alias names it.
 		[Theory]
 		[InlineData("alltags.mp3", false, "All Title", null, 0, 0)]
 		[InlineData("alltags.mp3", true, "Ape Title", null, 0, 0)]
@@ -46,7 +46,7 @@ namespace ZalreLia.Tests
 		{
 			var f = Load(FacadeTests.Copy(dataFile));
 			var type = f.ActiveFileType;
-			var helper = new ValviDexFieldHelper();
+			var helper = new TagFieldHelper();
 			var tags = new ITagPropertyGetter[] { f.Id3V2Tag, f.APEv2Tag, f.VorbisTag, f.VorbisTag, f.WmaTag, f.M4ATag, f.WaveTag, f.Lyrics3Tag, f.Id3V1Tag };
 			T[] Of<T>(Func<ITagPropertyGetter, T> get) => tags.Select(get).ToArray();
 
@@ -92,7 +92,7 @@ namespace ZalreLia.Tests
 			var offered = supported.AudioFileFilterOpenDialog.Split('|')[1].Trim().Split(';').Select(pattern => pattern.TrimStart('*'));
 			Assert.Equal(supported.AllAudioFilesFilterList.OrderBy(e => e), offered.OrderBy(e => e));
 			Assert.All(offered, e => Assert.True(supported.IsValidAudioFile("a" + e.ToUpperInvariant())));
-			Assert.All(offered, e => Assert.NotEqual(AudioFileTypes.UNKNOWN, JalveLio.ActiveFileTypeFromFilename("a" + e)));
+			Assert.All(offered, e => Assert.NotEqual(AudioFileTypes.UNKNOWN, CommonHelpers.ActiveFileTypeFromFilename("a" + e)));
 		}
 
 		// PCNT: a counter written by another tagger (big-endian, as ID3v2 says) reads and writes back the same.

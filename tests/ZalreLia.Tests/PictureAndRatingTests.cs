@@ -25,8 +25,8 @@ namespace ZalreLia.Tests
 		{
 			string filename = FacadeTests.Copy(dataFile);
 			var file = FacadeTests.Load(filename);
-			var cache = new Id3V2Tag(file.ValviDexSettings, file.CustomFieldMapper) { TagModes = ImGeneralHelper.DefaultTagModes };
-			JalveLio.SetTagFieldsFromGetter(Program.MainTag(file), cache);
+			var cache = new Id3V2Tag(file.TagSettings, file.CustomFieldMapper) { TagModes = ImGeneralHelper.DefaultTagModes };
+			CommonHelpers.SetTagFieldsFromGetter(Program.MainTag(file), cache);
 			edit(cache);
 			Program.WriteCache(file, filename, cache);
 			return FacadeTests.Load(filename);

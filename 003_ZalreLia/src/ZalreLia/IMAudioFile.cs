@@ -23,19 +23,19 @@ namespace ZalreLia
 		private readonly Id3V2TagModes _tagModes;
 		private readonly bool _fastDecoding;
 
-		public IMAudioFile(Id3V2TagModes tagModes, IIMTagSettings valviDexSettings, ICustomFieldMapper customFieldMapper, bool fastDecoding = false, IValviDexLogger logger = null)
+		public IMAudioFile(Id3V2TagModes tagModes, IIMTagSettings tagSettings, ICustomFieldMapper customFieldMapper, bool fastDecoding = false, ITagLogger logger = null)
 		{
 			_tagModes = tagModes;
 			_fastDecoding = fastDecoding;
-			ValviDexSettings = valviDexSettings;
+			TagSettings = tagSettings;
 			CustomFieldMapper = customFieldMapper;
 			Log = logger ?? new SilentLogger();
 			CreateObjects();
 		}
 
-		public IIMTagSettings ValviDexSettings { get; }
+		public IIMTagSettings TagSettings { get; }
 		public ICustomFieldMapper CustomFieldMapper { get; }
-		public IValviDexLogger Log { get; }
+		public ITagLogger Log { get; }
 
 		public AudioFileTypes ActiveFileType { get; private set; }
 		public long AudioStartPosition { get; private set; }
@@ -59,26 +59,26 @@ namespace ZalreLia
 
 		private void CreateObjects()
 		{
-			Id3V2Tag = new Id3V2Tag(ValviDexSettings, CustomFieldMapper) { TagModes = _tagModes, FastDecoding = _fastDecoding };
+			Id3V2Tag = new Id3V2Tag(TagSettings, CustomFieldMapper) { TagModes = _tagModes, FastDecoding = _fastDecoding };
 			Id3V1Tag = new Id3V1Tag();
 			APEv2Tag = new APEv2Tag();
-			APEv2Tag.BindInterfaces(ValviDexSettings, CustomFieldMapper);
+			APEv2Tag.BindInterfaces(TagSettings, CustomFieldMapper);
 			Lyrics3Tag = new Lyrics3Tag();
-			VorbisTag = new VorbisTag(ValviDexSettings, CustomFieldMapper);
-			OggTag = new OggTag(ValviDexSettings, CustomFieldMapper);
-			WmaTag = new WmaTagNet(ValviDexSettings, CustomFieldMapper);
-			M4ATag = new M4ATag(ValviDexSettings, CustomFieldMapper);
-			WaveTag = new WaveTag(ValviDexSettings, CustomFieldMapper);
-			FlacAudioFile = new FlacAudioFile(ValviDexSettings, CustomFieldMapper);
+			VorbisTag = new VorbisTag(TagSettings, CustomFieldMapper);
+			OggTag = new OggTag(TagSettings, CustomFieldMapper);
+			WmaTag = new WmaTagNet(TagSettings, CustomFieldMapper);
+			M4ATag = new M4ATag(TagSettings, CustomFieldMapper);
+			WaveTag = new WaveTag(TagSettings, CustomFieldMapper);
+			FlacAudioFile = new FlacAudioFile(TagSettings, CustomFieldMapper);
 			WaveAudioFile = new WaveAudioFile();
 			WavPackAudioFile = new WavPackAudioFile();
-			AiffAudioFile = new AiffAudioFile(ValviDexSettings);
+			AiffAudioFile = new AiffAudioFile(TagSettings);
 		}
 
 		public void LoadFile(string filename, bool forceReload)
 		{
 			CreateObjects();
-			ActiveFileType = JalveLio.ActiveFileTypeFromFilename(filename);
+			ActiveFileType = CommonHelpers.ActiveFileTypeFromFilename(filename);
 
 			using (var fs = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
 			{
@@ -228,7 +228,7 @@ namespace ZalreLia
 			WaveTag.ClearWaveIntegerTags();
 		}
 
-		private class SilentLogger : IValviDexLogger
+		private class SilentLogger : ITagLogger
 		{
 			public void SetClassName(string className)
 			{

@@ -37,7 +37,7 @@ namespace ZalreLia.TagFormats.APEv2
             {
                 int pictureLength = br.ReadInt32();
                 br.ReadInt32();
-                string pictureType = JalveLio.GetNullTerminatedString(stream);
+                string pictureType = CommonHelpers.GetNullTerminatedString(stream);
                 if (pictureType.Length == 1)
                 {
                     pictureType = string.Empty;
@@ -45,7 +45,7 @@ namespace ZalreLia.TagFormats.APEv2
                 }
 
                 PictureType = TagHelpers.GetPictureTypeFromString(pictureType);
-                Description = JalveLio.GetNullTerminatedStringUtf8(stream);
+                Description = CommonHelpers.GetNullTerminatedStringUtf8(stream);
 
                 int pictureDataLength = pictureLength - 1 - Encoding.UTF8.GetByteCount(Description);
                 PictureData = new byte[pictureDataLength];
@@ -68,10 +68,10 @@ namespace ZalreLia.TagFormats.APEv2
                 string pictureType = TagHelpers.PictureTypeDisplayName(PictureType);
                 var encoded = Encoding.UTF8.GetBytes(pictureType);
                 bw.Write(encoded, 0, encoded.Length);
-                JalveLio.WriteNullTermination(stream);
+                CommonHelpers.WriteNullTermination(stream);
                 encoded = Encoding.UTF8.GetBytes(Description);
                 bw.Write(encoded, 0, encoded.Length);
-                JalveLio.WriteNullTermination(stream);
+                CommonHelpers.WriteNullTermination(stream);
                 bw.Write(PictureData, 0, PictureData.Length);
             }
         }

@@ -679,7 +679,7 @@ namespace ZalreLia.TagFormats.APEv2
             return ratingsList.FirstOrDefault(k => k.EMail == name);
         }
 
-        public int Rating => JalveLio.GetRatingFromList(iimTagSettings, ratingsList);
+        public int Rating => CommonHelpers.GetRatingFromList(iimTagSettings, ratingsList);
 
         public IEnumerable<IId3V2POPMFrame> Ratings => ratingsList;
 
@@ -995,7 +995,7 @@ namespace ZalreLia.TagFormats.APEv2
 
         public ReleaseTypes ReleaseType => (ReleaseTypes) GetIntOrDefault("ReleaseType");
 
-        public TrackQuality Quality => JalveLio.GetTrackQuality(GetStringOrDefault("Quality"));
+        public TrackQuality Quality => CommonHelpers.GetTrackQuality(GetStringOrDefault("Quality"));
 
         public List<IMPictureFrame> Pictures
         {
@@ -1432,7 +1432,7 @@ namespace ZalreLia.TagFormats.APEv2
 
         public void SetTaggingTime(IMDate taggingTime)
         {
-            setString("H2_TaggingTime", JalveLio.GetDateTimeStringForSave(taggingTime, false));
+            setString("H2_TaggingTime", CommonHelpers.GetDateTimeStringForSave(taggingTime, false));
         }
 
         public void SetReleaseDate(IMDate releaseDate)

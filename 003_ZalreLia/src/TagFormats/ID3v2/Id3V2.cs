@@ -61,11 +61,11 @@ namespace ZalreLia.TagFormats.ID3v2
                 case Id3V2TextEncoding.UTF8:
                     if (textEncoding == Id3V2TextEncoding.UTF8)
                     {
-                        Content = JalveLio.GetFixedSizeStringUtf8(stream, (int)frameSize - 1);
+                        Content = CommonHelpers.GetFixedSizeStringUtf8(stream, (int)frameSize - 1);
                     }
                     else
                     {
-                        Content = JalveLio.GetFixedSizeString(stream, (int)frameSize - 1);
+                        Content = CommonHelpers.GetFixedSizeString(stream, (int)frameSize - 1);
                     }
 
                     var untrimmed = Content;
@@ -81,7 +81,7 @@ namespace ZalreLia.TagFormats.ID3v2
                             MemoryStream sStream = new MemoryStream();
                             sStream.Write(newBufffer, 0, (int)newSize);
                             sStream.Position = 0;
-                            Content = JalveLio.GetFixedSizeStringUnicode(sStream, (int)newSize);
+                            Content = CommonHelpers.GetFixedSizeStringUnicode(sStream, (int)newSize);
                         }
                         if (Key == "TCON")
                         {
@@ -107,21 +107,21 @@ namespace ZalreLia.TagFormats.ID3v2
                         {
                             if (Key == "TIPL" || Key == "TMCL")
                             {
-                                var ccontent = JalveLio.GetFixedSizeStringUnicodeReplaceNullsWithBr(stream, (int)frameSize - 1);
+                                var ccontent = CommonHelpers.GetFixedSizeStringUnicodeReplaceNullsWithBr(stream, (int)frameSize - 1);
                                 Content = ccontent.Replace("\0", Environment.NewLine);
                             }
                             else
                             {
-                                Content = JalveLio.GetFixedSizeStringUnicode(stream, (int)frameSize - 1);
+                                Content = CommonHelpers.GetFixedSizeStringUnicode(stream, (int)frameSize - 1);
                             }
                         }
                         else if (idx == 0xFE)
                         {
-                            Content = JalveLio.GetFixedSizeUnicodeStringWithEndianCheck(stream, (int)frameSize - 1);
+                            Content = CommonHelpers.GetFixedSizeUnicodeStringWithEndianCheck(stream, (int)frameSize - 1);
                         }
                         else
                         {
-                            Content = JalveLio.GetFixedSizeString(stream, (int)frameSize - 1);
+                            Content = CommonHelpers.GetFixedSizeString(stream, (int)frameSize - 1);
                             Content = Content.ExtendedNullReplace();
                         }
                     }
@@ -297,10 +297,10 @@ namespace ZalreLia.TagFormats.ID3v2
                     majorVersion = reader.ReadByte();
                     minorVersion = reader.ReadByte();
                     var flags = reader.ReadByte();
-                    unsynchronization = JalveLio.GetBit(flags, 7);
-                    extendedHeader = JalveLio.GetBit(flags, 6);
-                    experimental = JalveLio.GetBit(flags, 5);
-                    footerPresent = JalveLio.GetBit(flags, 4);
+                    unsynchronization = CommonHelpers.GetBit(flags, 7);
+                    extendedHeader = CommonHelpers.GetBit(flags, 6);
+                    experimental = CommonHelpers.GetBit(flags, 5);
+                    footerPresent = CommonHelpers.GetBit(flags, 4);
                     byte[] sizeBuffer = new byte[4];
                     sizeBuffer = reader.ReadBytes(4);
                     tagSize = Id3V2Helpers.ConvertToSyncSafeInteger(sizeBuffer);
@@ -337,7 +337,7 @@ namespace ZalreLia.TagFormats.ID3v2
                 flags += 16;
             }
             stream.WriteByte(flags);
-            JalveLio.WriteSyncSafeInteger(stream, tagSize);
+            CommonHelpers.WriteSyncSafeInteger(stream, tagSize);
         }
 
         public int SizeOnDisc
@@ -479,11 +479,11 @@ namespace ZalreLia.TagFormats.ID3v2
 
             if (modes.SaveId3V24)
             {
-                JalveLio.WriteSyncSafeInteger(stream, (int)frameSize);
+                CommonHelpers.WriteSyncSafeInteger(stream, (int)frameSize);
             }
             else
             {
-                JalveLio.WriteSize(stream, (int)frameSize);
+                CommonHelpers.WriteSize(stream, (int)frameSize);
             }
 
             stream.WriteByte(nirvana);

@@ -70,7 +70,7 @@ namespace ZalreLia.TagFormats.ID3v2
 
                 long mimePos = stream.Position;
 
-                _mimeType = JalveLio.GetNullTerminatedString(stream);
+                _mimeType = CommonHelpers.GetNullTerminatedString(stream);
 
                 bool hasLinkedImage = false;
 
@@ -81,7 +81,7 @@ namespace ZalreLia.TagFormats.ID3v2
                     else
                     {
                         stream.Position = mimePos + 4;
-                        _mimeType = JalveLio.GetNullTerminatedString(stream);
+                        _mimeType = CommonHelpers.GetNullTerminatedString(stream);
                         mimemissing = true;
                         dataLengthIndicatorLength = 4;
                     }
@@ -89,10 +89,10 @@ namespace ZalreLia.TagFormats.ID3v2
 
                 if ((_textEncoding == Id3V2TextEncoding.ASCII) && (_mimeType == String.Empty))
                 {
-                    _mimeType = JalveLio.GetNullTerminatedString(stream);
+                    _mimeType = CommonHelpers.GetNullTerminatedString(stream);
                     dataLengthIndicatorLength = 1;
                     dataLengthIndicatorLength += _mimeType.Length + 1;
-                    _mimeType = JalveLio.GetNullTerminatedString(stream);
+                    _mimeType = CommonHelpers.GetNullTerminatedString(stream);
                     mimemissing = true;
                 }
 
@@ -116,11 +116,11 @@ namespace ZalreLia.TagFormats.ID3v2
                 {
                     case Id3V2TextEncoding.ASCII:
                     case Id3V2TextEncoding.UTF8:
-                        String description = JalveLio.GetNullTerminatedString(stream);
+                        String description = CommonHelpers.GetNullTerminatedString(stream);
                         if (description != String.Empty && description[0] == 0xFF)
                         {
                             stream.Position -= 1; // Unicode BOM
-                            description = JalveLio.GetNullTerminatedString(stream);
+                            description = CommonHelpers.GetNullTerminatedString(stream);
                             Description = description;
                             errorDetected = true;
                         }
@@ -136,7 +136,7 @@ namespace ZalreLia.TagFormats.ID3v2
                         ImageFormatHelpers.ImageFormat imfmt = ImageFormatHelpers.GetImageFormat(headerBytes);
                         String actualMIME = ImageFormatHelpers.GetMIMEFromFormat(imfmt);
 
-                        String imageHeader = JalveLio.GetFixedSizeString(stream, 4);
+                        String imageHeader = CommonHelpers.GetFixedSizeString(stream, 4);
                         bool headerSpecified = false;
 
                         if (imageHeader[0] == 0xFF && imageHeader[1] == 0xD8 && imageHeader[2] == 0xFF)
@@ -167,7 +167,7 @@ namespace ZalreLia.TagFormats.ID3v2
                         if (!headerSpecified)
                         {
                             stream.Position -= 4;
-                            description = JalveLio.GetNullTerminatedString(stream);
+                            description = CommonHelpers.GetNullTerminatedString(stream);
                             Description += description;
                         }
 
@@ -184,19 +184,19 @@ namespace ZalreLia.TagFormats.ID3v2
                         if (HasErrors)
                             return;
 
-                        remainingSize = (int)frameSize - 1 - JalveLio.GetZeroStringLength(_mimeType);
+                        remainingSize = (int)frameSize - 1 - CommonHelpers.GetZeroStringLength(_mimeType);
 
                         if (errorDetected)
                         {
                             remainingSize = remainingSize - 1 - (2 + (Description.Length * 2) + 2);
                         }
-                        else if (remainingSize <= JalveLio.GetZeroStringLength(Description))
+                        else if (remainingSize <= CommonHelpers.GetZeroStringLength(Description))
                         {
                             remainingSize = 0;
                         }
                         else
                         {
-                            remainingSize = remainingSize - 1 - JalveLio.GetZeroStringLength(Description);
+                            remainingSize = remainingSize - 1 - CommonHelpers.GetZeroStringLength(Description);
                         }
 
                         if (!_mimeType.Equals("image/jpg", StringComparison.CurrentCultureIgnoreCase)
@@ -213,9 +213,9 @@ namespace ZalreLia.TagFormats.ID3v2
                         break;
 
                     case Id3V2TextEncoding.Unicode:
-                        Description = JalveLio.GetNullTerminatedStringUnicode(stream);
+                        Description = CommonHelpers.GetNullTerminatedStringUnicode(stream);
 
-                        remainingSize = (int)frameSize - 1 - JalveLio.GetZeroStringLength(_mimeType);
+                        remainingSize = (int)frameSize - 1 - CommonHelpers.GetZeroStringLength(_mimeType);
                         remainingSize = remainingSize - 1 - (2 + (Description.Length * 2) + 2);
 
                         if (_mimeType == String.Empty)
@@ -246,18 +246,18 @@ namespace ZalreLia.TagFormats.ID3v2
                     {
                         if (_data[0] == 'B' && _data[1] == 'M' && _data[2] == 'P')
                         {
-                            _mimeType = JalveLio.GetMIMETypeFromExtension("bmp");
+                            _mimeType = CommonHelpers.GetMIMETypeFromExtension("bmp");
                         }
                         else if (_data[0] == 'G' && _data[1] == 'I' && _data[2] == 'F')
                         {
-                            _mimeType = JalveLio.GetMIMETypeFromExtension("gif");
+                            _mimeType = CommonHelpers.GetMIMETypeFromExtension("gif");
                         }
                     }
                     else if (ext == "bmp")
                     {
                         if (_data.Length > 9 && _data[6] == 'J' && _data[7] == 'F' && _data[8] == 'I' && _data[9] == 'F')
                         {
-                            _mimeType = JalveLio.GetMIMETypeFromExtension("jpg");
+                            _mimeType = CommonHelpers.GetMIMETypeFromExtension("jpg");
                         }
                     }
 
@@ -308,14 +308,14 @@ namespace ZalreLia.TagFormats.ID3v2
                 _textEncoding = Id3V2TextEncoding.ASCII;
             }
 
-            if (JalveLio.ContainsUnicodeCharacter(Description))
+            if (CommonHelpers.ContainsUnicodeCharacter(Description))
                 _textEncoding = Id3V2TextEncoding.Unicode;
 
             stream.WriteByte((byte)_textEncoding);
 
             Byte[] mimeData = Encoding.ASCII.GetBytes(_mimeType);
             stream.Write(mimeData, 0, mimeData.Length);
-            JalveLio.WriteNullTermination(stream);
+            CommonHelpers.WriteNullTermination(stream);
 
             stream.WriteByte((byte)PictureType);
 
@@ -327,28 +327,28 @@ namespace ZalreLia.TagFormats.ID3v2
         protected override void updateTagSize(Id3V2TagModes modes)
         {
             if (String.IsNullOrEmpty(_mimeType))
-                _mimeType = JalveLio.GetMIMETypeFromExtension(".jpg");
+                _mimeType = CommonHelpers.GetMIMETypeFromExtension(".jpg");
 
             if (String.IsNullOrEmpty(Description))
                 Description = String.Empty;
 
             frameSize = 1; // _CheckByte
-            frameSize += JalveLio.GetZeroStringLength(_mimeType);
+            frameSize += CommonHelpers.GetZeroStringLength(_mimeType);
             frameSize++; // _CheckByte
             if (modes.SaveInUnicode)
             {
                 bool useUnicodeDesc = (Session != null && Session.SaveAPICDescInUnicode);
-                if (JalveLio.ContainsUnicodeCharacter(Description))
+                if (CommonHelpers.ContainsUnicodeCharacter(Description))
                     useUnicodeDesc = true;
                 if(useUnicodeDesc)
-                    frameSize += JalveLio.GetLengthOfUnicodeBOMString(Description, true);
+                    frameSize += CommonHelpers.GetLengthOfUnicodeBOMString(Description, true);
                 else
-                    frameSize += JalveLio.GetZeroStringLength(Description);
+                    frameSize += CommonHelpers.GetZeroStringLength(Description);
             }
-            else if (JalveLio.ContainsUnicodeCharacter(Description))
-                frameSize += JalveLio.GetLengthOfUnicodeBOMString(Description, true);
+            else if (CommonHelpers.ContainsUnicodeCharacter(Description))
+                frameSize += CommonHelpers.GetLengthOfUnicodeBOMString(Description, true);
             else
-                frameSize += JalveLio.GetZeroStringLength(Description);
+                frameSize += CommonHelpers.GetZeroStringLength(Description);
 
             frameSize += _data.Length;
         }

@@ -2493,7 +2493,7 @@ namespace ZalreLia.TagFormats.ID3v2
 
             SetTextContent(
                 Id3V2Keys.TDOR
-                , JalveLio.GetDateTimeStringForSave(originalRecordingDate)
+                , CommonHelpers.GetDateTimeStringForSave(originalRecordingDate)
             );
         }
 
@@ -2513,13 +2513,13 @@ namespace ZalreLia.TagFormats.ID3v2
 
             SetTextContent(
                 Id3V2Keys.TDRC
-                , JalveLio.GetDateTimeStringForSave(recordingDate)
+                , CommonHelpers.GetDateTimeStringForSave(recordingDate)
             );
 
             var tyerFrame = FindFrame(Id3V2Keys.TYER);
             if (tyerFrame != null)
             {
-                (tyerFrame as Id3V2TextFrame).Content = JalveLio.GetDateTimeStringForSave(recordingDate);
+                (tyerFrame as Id3V2TextFrame).Content = CommonHelpers.GetDateTimeStringForSave(recordingDate);
             }
 
         }
@@ -2528,7 +2528,7 @@ namespace ZalreLia.TagFormats.ID3v2
         {
             SetTextContent(
                 Id3V2Keys.TDTG
-                , JalveLio.GetDateTimeStringForSave(taggingTime)
+                , CommonHelpers.GetDateTimeStringForSave(taggingTime)
             );
         }
 
@@ -2548,7 +2548,7 @@ namespace ZalreLia.TagFormats.ID3v2
 
             SetTextContent(
                 Id3V2Keys.TDRL
-                , JalveLio.GetDateTimeStringForSave(releaseDate)
+                , CommonHelpers.GetDateTimeStringForSave(releaseDate)
             );
         }
 

@@ -49,19 +49,19 @@ namespace ZalreLia.TagFormats.ID3v2
                 case Id3V2TextEncoding.UTF8:
                     if (frameSize > 1)
                     {
-                        Description = this.textEncoding == Id3V2TextEncoding.ASCII ? JalveLio.GetNullTerminatedString(stream) : JalveLio.GetNullTerminatedStringUtf8(stream);
-                        int strLen = this.textEncoding == Id3V2TextEncoding.ASCII ? JalveLio.GetZeroStringLength(Description) : JalveLio.GetZeroStringLengthUtf8(Description);
+                        Description = this.textEncoding == Id3V2TextEncoding.ASCII ? CommonHelpers.GetNullTerminatedString(stream) : CommonHelpers.GetNullTerminatedStringUtf8(stream);
+                        int strLen = this.textEncoding == Id3V2TextEncoding.ASCII ? CommonHelpers.GetZeroStringLength(Description) : CommonHelpers.GetZeroStringLengthUtf8(Description);
                         long actualSize = frameSize - strLen;
                         if (actualSize > 0)
                         {
                             actualSize--;
                             if (this.textEncoding == Id3V2TextEncoding.UTF8)
                             {
-                                Content = JalveLio.GetFixedSizeStringUtf8(stream, (int)actualSize);
+                                Content = CommonHelpers.GetFixedSizeStringUtf8(stream, (int)actualSize);
                             }
                             else
                             {
-                                Content = JalveLio.GetFixedSizeString(stream, (int)actualSize);
+                                Content = CommonHelpers.GetFixedSizeString(stream, (int)actualSize);
                             }
                         }
                     }
@@ -95,13 +95,13 @@ namespace ZalreLia.TagFormats.ID3v2
                         int actualSizeLeft = 0;
                         if (textEncoding == 0xFF)
                         {
-                            Description = JalveLio.GetNullTerminatedStringUnicode(stream);
+                            Description = CommonHelpers.GetNullTerminatedStringUnicode(stream);
 
-                            actualSizeLeft = (int)frameSize - 1 - JalveLio.GetLengthOfUnicodeBOMString(Description, true);
+                            actualSizeLeft = (int)frameSize - 1 - CommonHelpers.GetLengthOfUnicodeBOMString(Description, true);
                         }
                         else
                         {
-                            Description = JalveLio.GetNullTerminatedString(stream);
+                            Description = CommonHelpers.GetNullTerminatedString(stream);
 
                             actualSizeLeft = (int)frameSize - Description.Length - 1;
                         }
@@ -110,11 +110,11 @@ namespace ZalreLia.TagFormats.ID3v2
                         stream.Position = stream.Position - 1;
                         if (textEncoding == 0xFF)
                         {
-                            Content = JalveLio.GetFixedSizeUnicodeStringWithEndianCheck(stream, actualSizeLeft);
+                            Content = CommonHelpers.GetFixedSizeUnicodeStringWithEndianCheck(stream, actualSizeLeft);
                         }
                         else
                         {
-                            Content = JalveLio.GetFixedSizeString(stream, actualSizeLeft - 1);
+                            Content = CommonHelpers.GetFixedSizeString(stream, actualSizeLeft - 1);
                         }
                     }
                     break;
@@ -155,16 +155,16 @@ namespace ZalreLia.TagFormats.ID3v2
             {
                 if (Key == "WXXX")
                 {
-                    frameSize += JalveLio.GetLengthOfUnicodeBOMString(Description, true) + Content.Length;
+                    frameSize += CommonHelpers.GetLengthOfUnicodeBOMString(Description, true) + Content.Length;
                 }
                 else
                 {
-                    frameSize += JalveLio.GetLengthOfUnicodeBOMString(Description, true) + JalveLio.GetLengthOfUnicodeBOMString(Content, false);
+                    frameSize += CommonHelpers.GetLengthOfUnicodeBOMString(Description, true) + CommonHelpers.GetLengthOfUnicodeBOMString(Content, false);
                 }
             }
             else
             {
-                frameSize += JalveLio.GetZeroStringLengthUtf8(Description) + Id3V2Helpers.LengthOfUtf8String(Content);
+                frameSize += CommonHelpers.GetZeroStringLengthUtf8(Description) + Id3V2Helpers.LengthOfUtf8String(Content);
             }
         }
         protected override void Clear()

@@ -65,16 +65,16 @@ namespace ZalreLia.TagFormats.ID3v2
             int encoding = stream.ReadByte();
             int actualDataSize = 0;
             textEncoding = Id3V2Helpers.GetTextEncoding((byte)encoding);
-            Language = JalveLio.GetFixedSizeString(stream, 3);
+            Language = CommonHelpers.GetFixedSizeString(stream, 3);
             switch (textEncoding)
             {
                 case Id3V2TextEncoding.ASCII:
                 case Id3V2TextEncoding.UTF8:
-                    Description = JalveLio.GetNullTerminatedString(stream);
-                    actualDataSize = (int)frameSize - 1 /* encoding byte */ - 3 /* language bytes */ - JalveLio.GetZeroStringLength(Description);
+                    Description = CommonHelpers.GetNullTerminatedString(stream);
+                    actualDataSize = (int)frameSize - 1 /* encoding byte */ - 3 /* language bytes */ - CommonHelpers.GetZeroStringLength(Description);
                     if (actualDataSize > 0 && actualDataSize < frameSize - 4)
                     {
-                        Content = JalveLio.GetFixedSizeString(stream, actualDataSize);
+                        Content = CommonHelpers.GetFixedSizeString(stream, actualDataSize);
 
                     }
                     else
@@ -96,7 +96,7 @@ namespace ZalreLia.TagFormats.ID3v2
                         else
                         {
                             br.BaseStream.Position -= 2;
-                            Description = JalveLio.GetNullTerminatedStringUnicode(br.BaseStream);
+                            Description = CommonHelpers.GetNullTerminatedStringUnicode(br.BaseStream);
                         }
 
                         if (isZero)
@@ -112,7 +112,7 @@ namespace ZalreLia.TagFormats.ID3v2
                             }
                             actualDataSize = (int)(frameSize - 1 - 3 - calculatedDescSize);
                         }
-                        Content = JalveLio.GetFixedSizeUnicodeStringWithEndianCheck(br.BaseStream, actualDataSize);
+                        Content = CommonHelpers.GetFixedSizeUnicodeStringWithEndianCheck(br.BaseStream, actualDataSize);
                         Content = Content.Trim();
                     }
                     break;
@@ -148,11 +148,11 @@ namespace ZalreLia.TagFormats.ID3v2
             frameSize = 4;
             if (modes.SaveInUnicode)
             {
-                frameSize += JalveLio.GetLengthOfUnicodeBOMString(Description, true) + JalveLio.GetLengthOfUnicodeBOMString(Content, false);
+                frameSize += CommonHelpers.GetLengthOfUnicodeBOMString(Description, true) + CommonHelpers.GetLengthOfUnicodeBOMString(Content, false);
             }
             else
             {
-                frameSize += JalveLio.GetZeroStringLength(Description) + Id3V2Helpers.LengthOfASCIIString(Content);
+                frameSize += CommonHelpers.GetZeroStringLength(Description) + Id3V2Helpers.LengthOfASCIIString(Content);
             }
         }
         protected override void Clear()

@@ -15,7 +15,7 @@ namespace ZalreLia.TagFormats.ID3v2
         public override void LoadFromStream(Stream stream, bool unsynchroization = false)
         {
             base.LoadFromStream(stream, unsynchroization);
-            URL = JalveLio.GetFixedSizeString(stream, (int)frameSize);
+            URL = CommonHelpers.GetFixedSizeString(stream, (int)frameSize);
             URL = URL.Trim('\0', ' ');
         }
         public override void SaveToStream(Stream stream, Id3V2TagModes modes, IIMTagSettings session)

@@ -883,7 +883,7 @@ namespace ZalreLia.TagFormats.M4A
         {
             get
             {
-                var result = JalveLio.GetRatingFromList(_iimTagSettings, _ratingsList);
+                var result = CommonHelpers.GetRatingFromList(_iimTagSettings, _ratingsList);
                 if (result <= 0)
                 {
                     result = GetInteger("rati");
@@ -1595,12 +1595,12 @@ namespace ZalreLia.TagFormats.M4A
 
         public void SetOriginalRecordingDate(IMDate originalRecordingDate)
         {
-            SetString("oyer", JalveLio.GetDateTimeStringForSave(originalRecordingDate, false));
+            SetString("oyer", CommonHelpers.GetDateTimeStringForSave(originalRecordingDate, false));
         }
 
         public void SetRecordingDate(IMDate recordingDate)
         {
-            SetString("©day", JalveLio.GetDateTimeStringForSave(recordingDate, false));
+            SetString("©day", CommonHelpers.GetDateTimeStringForSave(recordingDate, false));
         }
 
         public void SetTaggingTime(IMDate taggingTime)
@@ -1609,7 +1609,7 @@ namespace ZalreLia.TagFormats.M4A
 
         public void SetReleaseDate(IMDate releaseDate)
         {
-            SetString("rely", JalveLio.GetDateTimeStringForSave(releaseDate, false));
+            SetString("rely", CommonHelpers.GetDateTimeStringForSave(releaseDate, false));
         }
 
         public void SetPuid(string puid)

@@ -32,8 +32,8 @@ namespace ZalreLia.Abstractions.Interfaces
 		long AudioStartPosition { get; }
 		long AudioEndPosition { get; }
 		long AudioDataSize { get; }
-		IValviDexLogger Log { get; }
-		IIMTagSettings ValviDexSettings { get; }
+		ITagLogger Log { get; }
+		IIMTagSettings TagSettings { get; }
 		ICustomFieldMapper CustomFieldMapper { get; }
 
 		PresentTags GetTags();

@@ -34,7 +34,7 @@ namespace ZalreLia.TagFormats.Lyrics3
                 }
             }
             //write content length
-            string contentLength = JalveLio.ZeroPadString(content.Length - startIndex, 5);
+            string contentLength = CommonHelpers.ZeroPadString(content.Length - startIndex, 5);
             buffer = Encoding.ASCII.GetBytes(contentLength);
             stream.Write(buffer, 0, buffer.Length);
 

@@ -137,7 +137,7 @@ namespace ZalreLia.TagFormats.Lyrics3
             }
 
             //frames done, finalize the rest
-            string tagSize = JalveLio.ZeroPadString((int)fileMemory.Length, 6);
+            string tagSize = CommonHelpers.ZeroPadString((int)fileMemory.Length, 6);
             buffer = Encoding.ASCII.GetBytes(tagSize);
             fileMemory.Write(buffer, 0, buffer.Length);
             //LYRICS200

@@ -5,25 +5,25 @@ namespace ZalreLia.Factories
 {
 	public class IMAudioFileFactory : IIMAudioFileFactory
 	{
-		private readonly IIMTagSettings _valviDexSettings;
+		private readonly IIMTagSettings _tagSettings;
 		private readonly ICustomFieldMapper _customFieldMapper;
-		private readonly IValviDexLogger _tagLogger;
+		private readonly ITagLogger _tagLogger;
 
-		public IMAudioFileFactory(IIMTagSettings valviDexSettings, ICustomFieldMapper customFieldMapper, IValviDexLogger tagLogger)
+		public IMAudioFileFactory(IIMTagSettings tagSettings, ICustomFieldMapper customFieldMapper, ITagLogger tagLogger)
 		{
-			_valviDexSettings = valviDexSettings;
+			_tagSettings = tagSettings;
 			_customFieldMapper = customFieldMapper;
 			_tagLogger = tagLogger;
 		}
 
 		public IIMAudioFile Create()
 		{
-			return new IMAudioFile(TagModes, _valviDexSettings, _customFieldMapper, false, _tagLogger);
+			return new IMAudioFile(TagModes, _tagSettings, _customFieldMapper, false, _tagLogger);
 		}
 
 		public IIMAudioFile Load(string filename)
 		{
-			var imAudioFile = new IMAudioFile(TagModes, _valviDexSettings, _customFieldMapper, false, null);
+			var imAudioFile = new IMAudioFile(TagModes, _tagSettings, _customFieldMapper, false, null);
 
 			imAudioFile.LoadFile(filename, false);
 
@@ -32,7 +32,7 @@ namespace ZalreLia.Factories
 
 		public IIMAudioFile CreateWithID3v2TagModes()
 		{
-			return new IMAudioFile(TagModes, _valviDexSettings, _customFieldMapper, false, _tagLogger);
+			return new IMAudioFile(TagModes, _tagSettings, _customFieldMapper, false, _tagLogger);
 		}
 
 		private ZalreLia.TagFormats.Id3V2TagModes TagModes

@@ -37,9 +37,9 @@ namespace ZalreLia.Helpers
         private static void ApplyCachedApe2Tag(this IMAudioFile source, string filename, string id3V1CacheName, string apeCacheFile)
         {
             bool reuseTime = true;
-            if (source.ValviDexSettings != null)
+            if (source.TagSettings != null)
             {
-                reuseTime = source.ValviDexSettings.UpdateFileTimeOnSave;
+                reuseTime = source.TagSettings.UpdateFileTimeOnSave;
             }
             DateTime fileMadeTime = File.GetCreationTime(filename);
             DateTime fileChangedTime = File.GetLastWriteTime(filename);
@@ -115,15 +115,15 @@ namespace ZalreLia.Helpers
         public static void WriteAPETagToFileFromID3v2Tag(this IMAudioFile source, string filename, string id3V1CacheName,
             string id3V2CacheName, string apeCacheName, bool copyOriginalFields = false)
         {
-            bool readOnly = JalveLio.FileIsReadOnly(filename);
+            bool readOnly = CommonHelpers.FileIsReadOnly(filename);
             bool wasRemoved = false;
             if (readOnly)
             {
-                if (source.ValviDexSettings != null)
+                if (source.TagSettings != null)
                 {
-                    if (source.ValviDexSettings.OverrideReadOnlyAttributeOnSave)
+                    if (source.TagSettings.OverrideReadOnlyAttributeOnSave)
                     {
-                        wasRemoved = JalveLio.RemoveReadOnlyAttribute(filename);
+                        wasRemoved = CommonHelpers.RemoveReadOnlyAttribute(filename);
                     }
                 }
                 if (!wasRemoved)
@@ -133,7 +133,7 @@ namespace ZalreLia.Helpers
             }
             var apeTag = new TagFormats.APEv2.APEv2Tag();
             bool exiting = false;
-            var newSource = new IMAudioFile(DefaultTagModes, source.ValviDexSettings, source.CustomFieldMapper);
+            var newSource = new IMAudioFile(DefaultTagModes, source.TagSettings, source.CustomFieldMapper);
             if (copyOriginalFields)
             {
                 newSource.LoadFile(filename, false);
@@ -160,7 +160,7 @@ namespace ZalreLia.Helpers
             {
                 apeCacheName = Path.ChangeExtension(id3V2CacheName, ".ape2");
             }
-            JalveLio.SetTagFieldsFromGetter(newSource.Id3V2Tag, apeTag);
+            CommonHelpers.SetTagFieldsFromGetter(newSource.Id3V2Tag, apeTag);
             var apeCache = new FileStream(apeCacheName, FileMode.Create);
             apeTag.SaveToStream(apeCache);
             apeCache.Close();
@@ -168,35 +168,35 @@ namespace ZalreLia.Helpers
             ApplyCachedApe2Tag(newSource, filename, id3V1CacheName, apeCacheName);
             if (wasRemoved)
             {
-                JalveLio.AddReadOnlyAttribute(filename);
+                CommonHelpers.AddReadOnlyAttribute(filename);
             }
         }
 
         public static void WriteOggTagFromId3V2Cache(this IMAudioFile source, string filename, string cacheName, bool copyOriginalFields = false)
         {
-            var tempSource = new IMAudioFile(DefaultTagModes, source.ValviDexSettings, source.CustomFieldMapper);
+            var tempSource = new IMAudioFile(DefaultTagModes, source.TagSettings, source.CustomFieldMapper);
             tempSource.LoadFile(cacheName, false);
             source.OggTag.SaveTag(filename, tempSource.Id3V2Tag);
         }
 
         public static void WriteWmaTagFromId3V2Cache(this IMAudioFile source, string filename, string cacheName, bool copyOriginalFields = false)
         {
-            var tempSource = new IMAudioFile(DefaultTagModes, source.ValviDexSettings, source.CustomFieldMapper);
+            var tempSource = new IMAudioFile(DefaultTagModes, source.TagSettings, source.CustomFieldMapper);
             tempSource.LoadFile(cacheName, false);
             source.WmaTag.SaveTag(filename, tempSource.Id3V2Tag);
         }
 
         public static void WriteM4ATagToFileFromID3v2Tag(this IMAudioFile source, string filename, string id3V2CacheName, bool copyOriginalFields = false)
         {
-            bool readOnly = JalveLio.FileIsReadOnly(filename);
+            bool readOnly = CommonHelpers.FileIsReadOnly(filename);
             bool wasRemoved = false;
             if (readOnly)
             {
-                if (source.ValviDexSettings != null)
+                if (source.TagSettings != null)
                 {
-                    if (source.ValviDexSettings.OverrideReadOnlyAttributeOnSave)
+                    if (source.TagSettings.OverrideReadOnlyAttributeOnSave)
                     {
-                        wasRemoved = JalveLio.RemoveReadOnlyAttribute(filename);
+                        wasRemoved = CommonHelpers.RemoveReadOnlyAttribute(filename);
                     }
                 }
                 if (!wasRemoved)
@@ -206,7 +206,7 @@ namespace ZalreLia.Helpers
             }
 
             bool saved = false;
-            var tempSource = new IMAudioFile(DefaultTagModes, source.ValviDexSettings, source.CustomFieldMapper);
+            var tempSource = new IMAudioFile(DefaultTagModes, source.TagSettings, source.CustomFieldMapper);
             var m4af = new M4AAudioFile();
             var m4af2 = new M4AAudioFile();
             string tempfilename = Path.GetTempFileName();
@@ -226,13 +226,13 @@ namespace ZalreLia.Helpers
                     }
                     if (meta != null)
                     {
-                        var m4AtagNew = new M4ATag(source.ValviDexSettings, source.CustomFieldMapper);
+                        var m4AtagNew = new M4ATag(source.TagSettings, source.CustomFieldMapper);
                         m4AtagNew.LoadFromStream(fs, filename, SeekOrigin.Begin, (int)meta.Offset + 8);
                         if (File.Exists(id3V2CacheName))
                         {
                             tempSource.LoadFile(id3V2CacheName, false);
                         }
-                        JalveLio.SetTagFieldsFromGetter(tempSource.Id3V2Tag, m4AtagNew);
+                        CommonHelpers.SetTagFieldsFromGetter(tempSource.Id3V2Tag, m4AtagNew);
                         moveAtoms = !m4af.MoovAtomAppearsAfterMdatAtom;
                         isLess = meta.Size > m4AtagNew.MetaDataSize;
                         if (isLess)
@@ -244,13 +244,13 @@ namespace ZalreLia.Helpers
                             diffSize = m4AtagNew.MetaDataSize - meta.Size;
                         }
                         fs.Position = 0;
-                        JalveLio.CopyStream(fs, fs2, meta.Offset);
+                        CommonHelpers.CopyStream(fs, fs2, meta.Offset);
                         m4AtagNew.SaveToStream(fs2);
                         fs.Position = meta.Offset + meta.Size;
                         long rest = fs.Length - fs.Position;
                         if (rest > 0)
                         {
-                            JalveLio.CopyStream(fs, fs2, rest);
+                            CommonHelpers.CopyStream(fs, fs2, rest);
                         }
                         M4AAtom parent = meta;
                         while (parent != null)
@@ -306,9 +306,9 @@ namespace ZalreLia.Helpers
             if (saved)
             {
                 bool reuseTime = true;
-                if (source.ValviDexSettings != null)
+                if (source.TagSettings != null)
                 {
-                    reuseTime = source.ValviDexSettings.UpdateFileTimeOnSave;
+                    reuseTime = source.TagSettings.UpdateFileTimeOnSave;
                 }
                 if (!reuseTime)
                 {
@@ -320,7 +320,7 @@ namespace ZalreLia.Helpers
                 File.Move(tempfilename, filename);
                 if (wasRemoved)
                 {
-                    JalveLio.AddReadOnlyAttribute(filename);
+                    CommonHelpers.AddReadOnlyAttribute(filename);
                 }
             }
         }
@@ -328,15 +328,15 @@ namespace ZalreLia.Helpers
         public static void WriteWaveTagFromId3V2Cache(this IMAudioFile source, string filename,
             string cacheName, bool copyOriginalFields = false)
         {
-            bool readOnly = JalveLio.FileIsReadOnly(filename);
+            bool readOnly = CommonHelpers.FileIsReadOnly(filename);
             bool wasRemoved = false;
             if (readOnly)
             {
-                if (source.ValviDexSettings != null)
+                if (source.TagSettings != null)
                 {
-                    if (source.ValviDexSettings.OverrideReadOnlyAttributeOnSave)
+                    if (source.TagSettings.OverrideReadOnlyAttributeOnSave)
                     {
-                        wasRemoved = JalveLio.RemoveReadOnlyAttribute(filename);
+                        wasRemoved = CommonHelpers.RemoveReadOnlyAttribute(filename);
                     }
                 }
                 if (!wasRemoved)
@@ -344,9 +344,9 @@ namespace ZalreLia.Helpers
                     throw new IOException("File is read only");
                 }
             }
-            var waveSource = new IMAudioFile(DefaultTagModes, source.ValviDexSettings, source.CustomFieldMapper);
+            var waveSource = new IMAudioFile(DefaultTagModes, source.TagSettings, source.CustomFieldMapper);
             bool exiting = false;
-            var newWaveTag = new WaveTag(source.ValviDexSettings, source.CustomFieldMapper);
+            var newWaveTag = new WaveTag(source.TagSettings, source.CustomFieldMapper);
             if (copyOriginalFields)
             {
                 waveSource.LoadFile(filename, false);
@@ -367,9 +367,9 @@ namespace ZalreLia.Helpers
             if (File.Exists(cacheName))
             {
                 waveSource.LoadFile(cacheName, false);
-                if (source.ValviDexSettings != null)
+                if (source.TagSettings != null)
                 {
-                    if (source.ValviDexSettings.ForceClearWaveIntergerTags)
+                    if (source.TagSettings.ForceClearWaveIntergerTags)
                     {
                         waveSource.ClearWaveIntegerTags();
                     }
@@ -380,11 +380,11 @@ namespace ZalreLia.Helpers
                 newWaveTag.Clear();
                 waveSource.ClearWaveTag();
             }
-            JalveLio.SetTagFieldsFromGetter(waveSource.Id3V2Tag, newWaveTag);
+            CommonHelpers.SetTagFieldsFromGetter(waveSource.Id3V2Tag, newWaveTag);
             bool reuseTime = true;
-            if (source.ValviDexSettings != null)
+            if (source.TagSettings != null)
             {
-                reuseTime = source.ValviDexSettings.UpdateFileTimeOnSave;
+                reuseTime = source.TagSettings.UpdateFileTimeOnSave;
             }
             source.WaveAudioFile.SaveTag(filename, newWaveTag, reuseTime, wasRemoved);
         }
@@ -395,15 +395,15 @@ namespace ZalreLia.Helpers
             source.Log.SetClassName("IMAudioFile");
             source.Log.Debug(
                 string.Format("WriteVorbisTagForFLACFileFromId3v2Cache: {0}, c:{1}", filename, cacheName));
-            bool readOnly = JalveLio.FileIsReadOnly(filename);
+            bool readOnly = CommonHelpers.FileIsReadOnly(filename);
             bool wasRemoved = false;
             if (readOnly)
             {
-                if (source.ValviDexSettings != null)
+                if (source.TagSettings != null)
                 {
-                    if (source.ValviDexSettings.OverrideReadOnlyAttributeOnSave)
+                    if (source.TagSettings.OverrideReadOnlyAttributeOnSave)
                     {
-                        wasRemoved = JalveLio.RemoveReadOnlyAttribute(filename);
+                        wasRemoved = CommonHelpers.RemoveReadOnlyAttribute(filename);
                     }
                 }
                 if (!wasRemoved)
@@ -413,8 +413,8 @@ namespace ZalreLia.Helpers
             }
 
             bool exiting = false;
-            var newVorbisTag = new VorbisTag(source.ValviDexSettings, source.CustomFieldMapper);
-            var newSource = new IMAudioFile(DefaultTagModes, source.ValviDexSettings, source.CustomFieldMapper);
+            var newVorbisTag = new VorbisTag(source.TagSettings, source.CustomFieldMapper);
+            var newSource = new IMAudioFile(DefaultTagModes, source.TagSettings, source.CustomFieldMapper);
             if (copyOriginalFields)
             {
                 newSource.LoadFile(filename, false);
@@ -445,13 +445,13 @@ namespace ZalreLia.Helpers
                 newSource.LoadFile(cacheName, false);
             }
 
-            if (source.ValviDexSettings != null)
+            if (source.TagSettings != null)
             {
-                if (source.ValviDexSettings.RemoveExistingVorbisFieldsOnSave)
+                if (source.TagSettings.RemoveExistingVorbisFieldsOnSave)
                 {
                     newVorbisTag.ClearTag(true);
                 }
-                if (source.ValviDexSettings.ForceSaveGainTags)
+                if (source.TagSettings.ForceSaveGainTags)
                 {
                     newVorbisTag.SetField("REPLAYGAIN_ALBUM_GAIN",
                                           GetTxxxContent("REPLAYGAIN_ALBUM_GAIN", newSource));
@@ -465,19 +465,19 @@ namespace ZalreLia.Helpers
             }
             newVorbisTag.ClearOldFields();
 
-            JalveLio.SetTagFieldsFromGetter(newSource.Id3V2Tag, newVorbisTag);
+            CommonHelpers.SetTagFieldsFromGetter(newSource.Id3V2Tag, newVorbisTag);
 
-            if (source.ValviDexSettings != null)
+            if (source.TagSettings != null)
             {
-                if (source.ValviDexSettings.ForceClearSubtracks)
+                if (source.TagSettings.ForceClearSubtracks)
                 {
                     newVorbisTag.SetSubtracks(string.Empty);
                 }
             }
             bool reuseTime = true;
-            if (source.ValviDexSettings != null)
+            if (source.TagSettings != null)
             {
-                reuseTime = source.ValviDexSettings.UpdateFileTimeOnSave;
+                reuseTime = source.TagSettings.UpdateFileTimeOnSave;
             }
             newVorbisTag.VendorName = vendorName;
             source.FlacAudioFile.SaveTag(filename, newVorbisTag, source.Id3V1Tag.Exists, hasPadding, hasPictures,
@@ -578,7 +578,7 @@ namespace ZalreLia.Helpers
                 tempId3V1Tag = new byte[id3V1Cache.Length];
                 id3V1Cache.Read(tempId3V1Tag, 0, tempId3V1Tag.Length);
                 id3V1Cache.Close();
-                if (JalveLio.CheckEmptyId3V1Tag(tempId3V1Tag))
+                if (CommonHelpers.CheckEmptyId3V1Tag(tempId3V1Tag))
                 {
                     tempId3V1Tag = null;
                 }
@@ -615,20 +615,20 @@ namespace ZalreLia.Helpers
             }
 
             bool reuseTime = true;
-            if (source.ValviDexSettings != null)
+            if (source.TagSettings != null)
             {
-                reuseTime = source.ValviDexSettings.UpdateFileTimeOnSave;
+                reuseTime = source.TagSettings.UpdateFileTimeOnSave;
             }
 
-            bool readOnly = JalveLio.FileIsReadOnly(filename);
+            bool readOnly = CommonHelpers.FileIsReadOnly(filename);
             bool wasRemoved = false;
             if (readOnly)
             {
-                if (source.ValviDexSettings != null)
+                if (source.TagSettings != null)
                 {
-                    if (source.ValviDexSettings.OverrideReadOnlyAttributeOnSave)
+                    if (source.TagSettings.OverrideReadOnlyAttributeOnSave)
                     {
-                        wasRemoved = JalveLio.RemoveReadOnlyAttribute(filename);
+                        wasRemoved = CommonHelpers.RemoveReadOnlyAttribute(filename);
                     }
                 }
                 if (!wasRemoved)
@@ -704,7 +704,7 @@ namespace ZalreLia.Helpers
                 if (canHoldAudio)
                 {
                     var fs2 = new FileStream(filename, FileMode.Open) { Position = source.AudioStartPosition };
-                    JalveLio.CopyStream(fs2, fs1, source.AudioDataSize);
+                    CommonHelpers.CopyStream(fs2, fs1, source.AudioDataSize);
                     fs2.Close();
                 }
                 else
@@ -713,7 +713,7 @@ namespace ZalreLia.Helpers
                 }
                 if (source.APEv2Tag.Exists)
                 {
-                    if (source.ValviDexSettings == null || !source.ValviDexSettings.DoNotClearApeTagsWhenSavingId3v2)
+                    if (source.TagSettings == null || !source.TagSettings.DoNotClearApeTagsWhenSavingId3v2)
                     {
                         source.APEv2Tag.ClearAllExceptReplayGain();
                     }
@@ -773,7 +773,7 @@ namespace ZalreLia.Helpers
 
             if (wasRemoved)
             {
-                JalveLio.AddReadOnlyAttribute(filename);
+                CommonHelpers.AddReadOnlyAttribute(filename);
             }
         }
 
@@ -825,7 +825,7 @@ namespace ZalreLia.Helpers
                 id3V1CacheStream.Position = 0;
                 tempId3V1Tag = new byte[id3V1CacheStream.Length];
                 id3V1CacheStream.Read(tempId3V1Tag, 0, tempId3V1Tag.Length);
-                if (JalveLio.CheckEmptyId3V1Tag(tempId3V1Tag))
+                if (CommonHelpers.CheckEmptyId3V1Tag(tempId3V1Tag))
                 {
                     tempId3V1Tag = null;
                 }

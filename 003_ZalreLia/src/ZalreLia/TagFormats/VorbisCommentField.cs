@@ -32,7 +32,7 @@ namespace ZalreLia.TagFormats
 				{
 					return;
 				}
-				string all = JalveLio.GetFixedSizeStringUtf8(stream,tagLength);
+				string all = CommonHelpers.GetFixedSizeStringUtf8(stream,tagLength);
 				int index = all.IndexOf('=');
 				if (index > -1)
 				{
@@ -45,7 +45,7 @@ namespace ZalreLia.TagFormats
 				//Deal with old H2_RATING's
 				if (Key == "H2_RATING" && int.TryParse(Content,out int _))
 				{
-					SetContent(JalveLio.UpsizeSmallRating(Content));
+					SetContent(CommonHelpers.UpsizeSmallRating(Content));
 				}
 			}
 		}

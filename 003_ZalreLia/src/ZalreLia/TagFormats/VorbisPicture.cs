@@ -36,9 +36,9 @@ namespace ZalreLia.TagFormats
 			stream.Position = offset;
 			PictureType = (IMPictureTypes)(byte)Id3V2Helpers.GetId3V2SizeFromStream(stream);
 			mimeSize = Id3V2Helpers.GetId3V2SizeFromStream(stream);
-			mime = JalveLio.GetFixedSizeString(stream,mimeSize);
+			mime = CommonHelpers.GetFixedSizeString(stream,mimeSize);
 			descriptionSize = Id3V2Helpers.GetId3V2SizeFromStream(stream);
-			Description = descriptionSize > 0 ? JalveLio.GetFixedSizeStringUtf8(stream,descriptionSize) : string.Empty;
+			Description = descriptionSize > 0 ? CommonHelpers.GetFixedSizeStringUtf8(stream,descriptionSize) : string.Empty;
 			width = Id3V2Helpers.GetId3V2SizeFromStream(stream);
 			height = Id3V2Helpers.GetId3V2SizeFromStream(stream);
 			colorDepth = Id3V2Helpers.GetId3V2SizeFromStream(stream);
@@ -79,21 +79,21 @@ namespace ZalreLia.TagFormats
 				              header00}; 
 			if (writeMarker)
 			stream.Write(header,0,header.Length);
-			JalveLio.WriteSize(stream,(int)PictureType);
-			JalveLio.WriteSize(stream,mime.Length);
+			CommonHelpers.WriteSize(stream,(int)PictureType);
+			CommonHelpers.WriteSize(stream,mime.Length);
 			byte[] bytes = Encoding.ASCII.GetBytes(mime);
 			stream.Write(bytes,0,bytes.Length);
 
 			bytes = Encoding.UTF8.GetBytes(Description);
 
-			JalveLio.WriteSize(stream,bytes.Length);
+			CommonHelpers.WriteSize(stream,bytes.Length);
 			stream.Write(bytes,0,bytes.Length);
 
-			JalveLio.WriteSize(stream,width);
-			JalveLio.WriteSize(stream,height);
-			JalveLio.WriteSize(stream,colorDepth);
-			JalveLio.WriteSize(stream,colorsUsed);
-			JalveLio.WriteSize(stream,pictureSize);
+			CommonHelpers.WriteSize(stream,width);
+			CommonHelpers.WriteSize(stream,height);
+			CommonHelpers.WriteSize(stream,colorDepth);
+			CommonHelpers.WriteSize(stream,colorsUsed);
+			CommonHelpers.WriteSize(stream,pictureSize);
 
 			stream.Write(pictureData,0,pictureData.Length);
 		}

@@ -554,7 +554,7 @@ namespace ZalreLia.TagFormats
         {
             get
             {
-                return JalveLio.GetRatingFromList(_iimTagSettings, _ratingsList);
+                return CommonHelpers.GetRatingFromList(_iimTagSettings, _ratingsList);
             }
         }
 
@@ -689,7 +689,7 @@ namespace ZalreLia.TagFormats
         private void SetDate(string key, IMDate date)
         {   
             // Set value, no date stamp!
-            SetString(key, JalveLio.GetDateTimeStringForSave(date, false));
+            SetString(key, CommonHelpers.GetDateTimeStringForSave(date, false));
         }
 
         public void SetArtist(string artist)

@@ -138,7 +138,7 @@ namespace ZalreLia.TagFormats.ID3v2
             if (secondLanguageByte > 0)
             {
                 stream.Position -= 1;
-                Language = JalveLio.GetFixedSizeString(stream, 3);
+                Language = CommonHelpers.GetFixedSizeString(stream, 3);
             }
             else
             {
@@ -154,16 +154,16 @@ namespace ZalreLia.TagFormats.ID3v2
                 case Id3V2TextEncoding.ASCII:
                 case Id3V2TextEncoding.UTF8:
                     {
-                        string data = textEncoding == Id3V2TextEncoding.ASCII ? JalveLio.GetNullTerminatedString(stream) : JalveLio.GetNullTerminatedStringUtf8(stream);
+                        string data = textEncoding == Id3V2TextEncoding.ASCII ? CommonHelpers.GetNullTerminatedString(stream) : CommonHelpers.GetNullTerminatedStringUtf8(stream);
                         Description = cleanCommentString(data);
 
                         if (secondLanguageByte != 0)
                         {
-                            int len = textEncoding == Id3V2TextEncoding.ASCII ? JalveLio.GetZeroStringLength(data) : JalveLio.GetZeroStringLengthUtf8(data);
+                            int len = textEncoding == Id3V2TextEncoding.ASCII ? CommonHelpers.GetZeroStringLength(data) : CommonHelpers.GetZeroStringLengthUtf8(data);
                             descriptionLength = (int)frameSize - 3 - len; //this is the length of the actual content of comment
                             if (descriptionLength > 0 && descriptionLength < ((frameSize - 4) + 1))
                             {
-                                Content = textEncoding == Id3V2TextEncoding.ASCII ? JalveLio.GetFixedSizeString(stream, descriptionLength - 1) : JalveLio.GetFixedSizeStringUtf8(stream, descriptionLength - 1);
+                                Content = textEncoding == Id3V2TextEncoding.ASCII ? CommonHelpers.GetFixedSizeString(stream, descriptionLength - 1) : CommonHelpers.GetFixedSizeStringUtf8(stream, descriptionLength - 1);
                             }
                             else
                             {
@@ -204,9 +204,9 @@ namespace ZalreLia.TagFormats.ID3v2
                             else
                             {
                                 reader.BaseStream.Position -= 2;
-                                Description = JalveLio.GetNullTerminatedStringUnicode(reader.BaseStream);
+                                Description = CommonHelpers.GetNullTerminatedStringUnicode(reader.BaseStream);
                                 firstStringLength = 2 + Description.Length * 2 + 2;
-                                Description = JalveLio.ValidateString(Description);
+                                Description = CommonHelpers.ValidateString(Description);
                             }
 
                             if (hitZero)
@@ -218,7 +218,7 @@ namespace ZalreLia.TagFormats.ID3v2
                                 descriptionLength = (int)frameSize - 1 - 3 - firstStringLength;
                             }
 
-                            Content = JalveLio.GetFixedSizeUnicodeStringWithEndianCheck(reader.BaseStream, descriptionLength);
+                            Content = CommonHelpers.GetFixedSizeUnicodeStringWithEndianCheck(reader.BaseStream, descriptionLength);
                             Content = Content.Trim();
                         }
                     }
@@ -275,11 +275,11 @@ namespace ZalreLia.TagFormats.ID3v2
             frameSize = 4;//encoding + 3 byte language
             if (modes.SaveInUnicode || !modes.SaveId3V24)
             {
-                frameSize += JalveLio.GetLengthOfUnicodeBOMString(description, true) + JalveLio.GetLengthOfUnicodeBOMString(Content, false);
+                frameSize += CommonHelpers.GetLengthOfUnicodeBOMString(description, true) + CommonHelpers.GetLengthOfUnicodeBOMString(Content, false);
             }
             else
             {
-                frameSize += JalveLio.GetZeroStringLengthUtf8(description) + Id3V2Helpers.LengthOfUtf8String(Content);
+                frameSize += CommonHelpers.GetZeroStringLengthUtf8(description) + Id3V2Helpers.LengthOfUtf8String(Content);
             }
         }
 

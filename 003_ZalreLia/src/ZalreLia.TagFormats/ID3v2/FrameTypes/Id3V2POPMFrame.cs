@@ -24,7 +24,7 @@ namespace ZalreLia.TagFormats.ID3v2
         {
             base.LoadFromStream(stream, unsynchroization);
 
-            EMail = JalveLio.GetNullTerminatedString(stream);
+            EMail = CommonHelpers.GetNullTerminatedString(stream);
 
             string emailRead = EMail;
             int unicodeMarker = 0;
@@ -90,7 +90,7 @@ namespace ZalreLia.TagFormats.ID3v2
 
             byte[] emailBuffer = Encoding.ASCII.GetBytes(EMail);
             stream.Write(emailBuffer, 0, emailBuffer.Length);
-            JalveLio.WriteNullTermination(stream);
+            CommonHelpers.WriteNullTermination(stream);
 
             stream.WriteByte(Rating);
 
@@ -102,7 +102,7 @@ namespace ZalreLia.TagFormats.ID3v2
 
         protected override void updateTagSize(Id3V2TagModes modes)
         {
-            frameSize = (JalveLio.GetZeroStringLength(EMail) + 1);
+            frameSize = (CommonHelpers.GetZeroStringLength(EMail) + 1);
             if (counter != null)
             {
                 frameSize += counter.Length;

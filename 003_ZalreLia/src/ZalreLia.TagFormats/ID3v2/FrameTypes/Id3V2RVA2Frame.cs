@@ -20,7 +20,7 @@ namespace ZalreLia.TagFormats.ID3v2
 
             using (BinaryReader reader = new BinaryReader(stream, Encoding.ASCII, true))
             {
-                Identification = JalveLio.GetNullTerminatedString(stream);
+                Identification = CommonHelpers.GetNullTerminatedString(stream);
             }
         }
 

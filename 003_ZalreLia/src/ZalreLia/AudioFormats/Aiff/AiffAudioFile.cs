@@ -156,11 +156,11 @@ namespace ZalreLia.AudioFormats.Aiff
         public void SaveTags(string filename, string cacheName)
         {
             bool wasRemoved = false;
-            if (JalveLio.FileIsReadOnly(filename))
+            if (CommonHelpers.FileIsReadOnly(filename))
             {
                 if (_settings != null && _settings.OverrideReadOnlyAttributeOnSave)
                 {
-                    wasRemoved = JalveLio.RemoveReadOnlyAttribute(filename);
+                    wasRemoved = CommonHelpers.RemoveReadOnlyAttribute(filename);
                 }
                 if (!wasRemoved)
                 {
@@ -218,7 +218,7 @@ namespace ZalreLia.AudioFormats.Aiff
                             // Write other chunks
                             header.Size = available;
                             header.SaveToStream(writer);
-                            JalveLio.CopyStream(aiff, fs, available);
+                            CommonHelpers.CopyStream(aiff, fs, available);
                             if ((available & 1) == 1)
                                 fs.WriteByte(0);
                         }
@@ -258,7 +258,7 @@ namespace ZalreLia.AudioFormats.Aiff
                     File.Delete(tempFile);
 
                 if (wasRemoved && File.Exists(filename))
-                    JalveLio.AddReadOnlyAttribute(filename);
+                    CommonHelpers.AddReadOnlyAttribute(filename);
 
                 throw;
             }
@@ -269,7 +269,7 @@ namespace ZalreLia.AudioFormats.Aiff
             }
 
             if (wasRemoved)
-                JalveLio.AddReadOnlyAttribute(filename);
+                CommonHelpers.AddReadOnlyAttribute(filename);
         }
 
         private static void WriteId3Chunk(BinaryWriter writer, byte[] tagData)

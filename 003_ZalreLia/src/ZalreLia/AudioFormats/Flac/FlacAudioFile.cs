@@ -664,7 +664,7 @@ namespace ZalreLia.AudioFormats.Flac
 				File.Move(tmpFile, filename);
 				if (changedReadOnlyAttribute)
 				{
-					JalveLio.AddReadOnlyAttribute(filename);
+					CommonHelpers.AddReadOnlyAttribute(filename);
 				}
 			}
 			catch
@@ -874,7 +874,7 @@ namespace ZalreLia.AudioFormats.Flac
 			int numberOfUnknownBlocks,
 			bool updateFileTime,
 			bool changedReadOnlyAttribute,
-			Abstractions.Interfaces.IValviDexLogger _logger = null)
+			Abstractions.Interfaces.ITagLogger _logger = null)
 		{
 			byte[] blockType = new byte[4];
 			FlacHeader flacHeader = new FlacHeader();
@@ -1095,7 +1095,7 @@ namespace ZalreLia.AudioFormats.Flac
 				File.Move(tmpFile, filename);
 				if (changedReadOnlyAttribute)
 				{
-					JalveLio.AddReadOnlyAttribute(filename);
+					CommonHelpers.AddReadOnlyAttribute(filename);
 				}
 			}
 			catch

@@ -28,7 +28,7 @@ namespace ZalreLia.AudioFormats.M4A
 
 		public static void WriteBigEndian(Stream s, int value)
 		{
-			JalveLio.WriteSize(s, value);
+			CommonHelpers.WriteSize(s, value);
 		}
 
 		public static void WriteBigEndian16Bit(Stream s, short value)
@@ -70,12 +70,12 @@ namespace ZalreLia.AudioFormats.M4A
 
 		public static string GetString(Stream s, int length)
 		{
-			return JalveLio.GetFixedSizeString(s, length);
+			return CommonHelpers.GetFixedSizeString(s, length);
 		}
 
 		public static string GetStringUtf8(Stream s, int length)
 		{
-			return JalveLio.GetFixedSizeStringUtf8(s, length);
+			return CommonHelpers.GetFixedSizeStringUtf8(s, length);
 		}
 
 		public static int GetFlagsForTextAtom(string key)

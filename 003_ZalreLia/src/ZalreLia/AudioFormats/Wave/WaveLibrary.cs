@@ -217,7 +217,7 @@ namespace ZalreLia.AudioFormats.Wave
             {
                 File.Delete(tempFile);
                 if (changedReadOnlyAttribute)
-                    JalveLio.AddReadOnlyAttribute(filename);
+                    CommonHelpers.AddReadOnlyAttribute(filename);
                 throw new InvalidDataException("Not a WAVE file: " + filename);
             }
 
@@ -244,7 +244,7 @@ namespace ZalreLia.AudioFormats.Wave
                 File.Move(tempFile, filename);
                 
                 if (changedReadOnlyAttribute)
-                    JalveLio.AddReadOnlyAttribute(filename);
+                    CommonHelpers.AddReadOnlyAttribute(filename);
             }
             catch (Exception)
             {

@@ -41,7 +41,7 @@ namespace ZalreLia.TagFormats.APEv2
                 //Our limit is actually set to 1048576
                 if (_tagLength > 1048576) {
                     reader.ReadInt32();
-                    JalveLio.GetNullTerminatedString(reader.BaseStream);
+                    CommonHelpers.GetNullTerminatedString(reader.BaseStream);
                     stream.Seek(_tagLength, SeekOrigin.Current);
                     Content = string.Empty;
                     Key = string.Empty;
@@ -49,7 +49,7 @@ namespace ZalreLia.TagFormats.APEv2
                 }
 
                 _tagFlags = (uint)reader.ReadInt32();
-                Key = JalveLio.GetNullTerminatedString(reader.BaseStream);
+                Key = CommonHelpers.GetNullTerminatedString(reader.BaseStream);
             }
 
             //fill the Content Property is not a picture
@@ -58,7 +58,7 @@ namespace ZalreLia.TagFormats.APEv2
             {
                 try
                 {
-                    var value = JalveLio.GetFixedSizeStringUtf8(stream, _tagLength);
+                    var value = CommonHelpers.GetFixedSizeStringUtf8(stream, _tagLength);
                     SetContent(value);
                 }
                 catch
@@ -98,7 +98,7 @@ namespace ZalreLia.TagFormats.APEv2
                 writer.Write(num);
                 byte[] bytes = Encoding.UTF8.GetBytes(Key);
                 writer.Write(bytes, 0, bytes.Length);
-                JalveLio.WriteNullTermination(stream);
+                CommonHelpers.WriteNullTermination(stream);
                 bytes = contentBytes;
                 writer.Write(bytes, 0, bytes.Length);
             }
@@ -106,7 +106,7 @@ namespace ZalreLia.TagFormats.APEv2
 
         public bool IsPicture
         {
-            get { return (JalveLio.IsPicture(Key) && _tagFlags != 0); }
+            get { return (CommonHelpers.IsPicture(Key) && _tagFlags != 0); }
         }
     }
 }

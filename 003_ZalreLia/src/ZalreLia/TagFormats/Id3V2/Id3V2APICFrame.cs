@@ -53,7 +53,7 @@ namespace ZalreLia.TagFormats
             int textEncoding = stream.ReadByte();
             _textEncoding = Id3V2Helpers.GetTextEncoding((byte) textEncoding);
             long mimeTypePos = stream.Position;
-            _mimeType = JalveLio.GetNullTerminatedString(stream);
+            _mimeType = CommonHelpers.GetNullTerminatedString(stream);
             var found196 = false;
             if (_mimeType.IndexOf("image", StringComparison.Ordinal) == -1)
             {
@@ -67,7 +67,7 @@ namespace ZalreLia.TagFormats
                 {
                     //Else if there is no -> then we have a encoding mess
                     stream.Position = mimeTypePos + 4;
-                    _mimeType = JalveLio.GetNullTerminatedString(stream);
+                    _mimeType = CommonHelpers.GetNullTerminatedString(stream);
                     isUnicode = true;
                     headerLen = 4;
                 }
@@ -76,10 +76,10 @@ namespace ZalreLia.TagFormats
             if (_textEncoding == Id3V2TextEncoding.ASCII && _mimeType == String.Empty)
             {
                 // First zero length mime format type: utf-8 encoded?
-                _mimeType = JalveLio.GetNullTerminatedString(stream);
+                _mimeType = CommonHelpers.GetNullTerminatedString(stream);
                 headerLen = 1;
                 headerLen += _mimeType.Length + 1;
-                _mimeType = JalveLio.GetNullTerminatedString(stream);
+                _mimeType = CommonHelpers.GetNullTerminatedString(stream);
                 isUnicode = true;
             }
 
@@ -98,12 +98,12 @@ namespace ZalreLia.TagFormats
             {
                 case Id3V2TextEncoding.ASCII:
                 case Id3V2TextEncoding.UTF8:
-                    Description = JalveLio.GetNullTerminatedString(stream);
+                    Description = CommonHelpers.GetNullTerminatedString(stream);
                     if (Description != String.Empty && Description[0] == 0xFF)
                     {
                         // These utf-16 encoded desc with utf-8 frame encoding has issues..
                         stream.Position -= 1;
-                        Description = JalveLio.GetNullTerminatedString(stream);
+                        Description = CommonHelpers.GetNullTerminatedString(stream);
                         descIsUnicode = true;
                     }
 
@@ -111,7 +111,7 @@ namespace ZalreLia.TagFormats
                     stream.Read(start, 0, start.Length);
                     stream.Position -= start.Length;
                     string detectedMIME = ImageFormatHelpers.GetMIMEFromFormat(ImageFormatHelpers.GetImageFormat(start));
-                    string find = JalveLio.GetFixedSizeString(stream, 4);
+                    string find = CommonHelpers.GetFixedSizeString(stream, 4);
                     if (find[0] == 0xFF && find[1] == 0xD8 && find[2] == 0xFF)
                     {
                         stream.Position -= 4;
@@ -127,7 +127,7 @@ namespace ZalreLia.TagFormats
                     else
                     {
                         stream.Position -= 4;
-                        Description += JalveLio.GetNullTerminatedString(stream);
+                        Description += CommonHelpers.GetNullTerminatedString(stream);
                     }
 
                     if (Description.Length > 3 && Description[0] == 0xFF && Description[1] == 0xD8 &&
@@ -138,18 +138,18 @@ namespace ZalreLia.TagFormats
                         stream.Position -= 5; // So we can reread the string below
                     }
 
-                    dataLeft = (int)frameSize - 1 - JalveLio.GetZeroStringLength(_mimeType);
+                    dataLeft = (int)frameSize - 1 - CommonHelpers.GetZeroStringLength(_mimeType);
                     if (descIsUnicode)
                     {
                         dataLeft = dataLeft - 1 - (2 + Description.Length * 2 + 2);
                     }
-                    else if (dataLeft <= JalveLio.GetZeroStringLength(Description))
+                    else if (dataLeft <= CommonHelpers.GetZeroStringLength(Description))
                     {
                         dataLeft = 0;
                     }
                     else
                     {
-                        dataLeft = dataLeft - 1 - JalveLio.GetZeroStringLength(Description);
+                        dataLeft = dataLeft - 1 - CommonHelpers.GetZeroStringLength(Description);
                     }
 
                     if (!_mimeType.Equals(detectedMIME, StringComparison.InvariantCultureIgnoreCase))
@@ -165,8 +165,8 @@ namespace ZalreLia.TagFormats
 
                     break;
                 case Id3V2TextEncoding.Unicode:
-                    Description = JalveLio.GetNullTerminatedStringUnicode(stream);
-                    dataLeft = (int)frameSize - 1 - JalveLio.GetZeroStringLength(_mimeType);
+                    Description = CommonHelpers.GetNullTerminatedStringUnicode(stream);
+                    dataLeft = (int)frameSize - 1 - CommonHelpers.GetZeroStringLength(_mimeType);
                     dataLeft = dataLeft - 1 - (2 + Description.Length * 2 + 2);
                     if (_mimeType == string.Empty)
                     {
@@ -198,16 +198,16 @@ namespace ZalreLia.TagFormats
                 {
                     if (_data[0] == 0x42 && _data[1] == 0x4D && _data[2] == 0x50)
                     {
-                        _mimeType = JalveLio.GetMIMETypeFromExtension("bmp");
+                        _mimeType = CommonHelpers.GetMIMETypeFromExtension("bmp");
                     }
                     else if (_data[0] == 0x47 && _data[1] == 0x49 && _data[2] == 0x46)
                     {
-                        _mimeType = JalveLio.GetMIMETypeFromExtension("gif");
+                        _mimeType = CommonHelpers.GetMIMETypeFromExtension("gif");
                     }
                 }
                 else if (ext == "bmp" && _data.Length > 9 && _data[6] == 0x4A && _data[7] == 0x46 && _data[8] == 0x49 && _data[9] == 0x46)
                 {
-                    _mimeType = JalveLio.GetMIMETypeFromExtension("jpg");
+                    _mimeType = CommonHelpers.GetMIMETypeFromExtension("jpg");
                 }
 
                 if (Session.AvoidLoadingPictureData)
@@ -250,7 +250,7 @@ namespace ZalreLia.TagFormats
                 _textEncoding = Id3V2TextEncoding.ASCII;
             }
 
-            if (JalveLio.ContainsUnicodeCharacter(Description))
+            if (CommonHelpers.ContainsUnicodeCharacter(Description))
             {
                 _textEncoding = Id3V2TextEncoding.Unicode;
             }
@@ -258,7 +258,7 @@ namespace ZalreLia.TagFormats
             stream.WriteByte((byte) _textEncoding);
             Byte[] bytes = System.Text.Encoding.ASCII.GetBytes(_mimeType);
             stream.Write(bytes, 0, bytes.Length);
-            JalveLio.WriteNullTermination(stream);
+            CommonHelpers.WriteNullTermination(stream);
             stream.WriteByte((byte) PictureType);
             Id3V2Helpers.WriteEncodedStringNullTerminated(stream, Description, _textEncoding);
             stream.Write(_data, 0, _data.Length);
@@ -266,35 +266,35 @@ namespace ZalreLia.TagFormats
 
         protected override void updateTagSize(Id3V2TagModes modes)
         {
-            if (String.IsNullOrEmpty(_mimeType)) _mimeType = JalveLio.GetMIMETypeFromExtension(".jpg");
+            if (String.IsNullOrEmpty(_mimeType)) _mimeType = CommonHelpers.GetMIMETypeFromExtension(".jpg");
             if (String.IsNullOrEmpty(Description)) Description = String.Empty;
 
-            frameSize = 1 + JalveLio.GetZeroStringLength(_mimeType) + 1;
+            frameSize = 1 + CommonHelpers.GetZeroStringLength(_mimeType) + 1;
 
             if (modes.SaveInUnicode)
             {
                 bool isUnicode = ((Session != null) && Session.SaveAPICDescInUnicode);
-                if (JalveLio.ContainsUnicodeCharacter(Description))
+                if (CommonHelpers.ContainsUnicodeCharacter(Description))
                 {
                     isUnicode = true;
                 }
 
                 if (isUnicode)
                 {
-                    frameSize += JalveLio.GetLengthOfUnicodeBOMString(Description, true);
+                    frameSize += CommonHelpers.GetLengthOfUnicodeBOMString(Description, true);
                 }
                 else
                 {
-                    frameSize += JalveLio.GetZeroStringLength(Description);
+                    frameSize += CommonHelpers.GetZeroStringLength(Description);
                 }
             }
-            else if (JalveLio.ContainsUnicodeCharacter(Description))
+            else if (CommonHelpers.ContainsUnicodeCharacter(Description))
             {
-                frameSize += JalveLio.GetLengthOfUnicodeBOMString(Description, true);
+                frameSize += CommonHelpers.GetLengthOfUnicodeBOMString(Description, true);
             }
             else
             {
-                frameSize += JalveLio.GetZeroStringLength(Description);
+                frameSize += CommonHelpers.GetZeroStringLength(Description);
             }
 
             frameSize += _data.Length;

@@ -33,10 +33,10 @@ namespace ZalreLia.TagFormats {
 			stream.Write ( tempBytes, 0, Key.Length );
 			// write size here
 			if( modes.SaveId3V24 ) {
-				JalveLio.WriteSyncSafeInteger ( stream, (int) frameSize );
+				CommonHelpers.WriteSyncSafeInteger ( stream, (int) frameSize );
 			}
 			else {
-				JalveLio.WriteSize ( stream, (int) frameSize );
+				CommonHelpers.WriteSize ( stream, (int) frameSize );
 			}
 
 			// oh yeah just 2 flags..

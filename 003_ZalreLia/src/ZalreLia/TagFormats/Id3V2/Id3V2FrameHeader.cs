@@ -43,15 +43,15 @@ namespace ZalreLia.TagFormats {
                 size = Id3V2Helpers.GetId3V2SizeFromStream ( reader.BaseStream, out firstFourBytesAsString );
             }
             byte tempFlags = reader.ReadByte ();
-            tagAlterPreservation = JalveLio.GetBit ( tempFlags, 7 );
-            fileAlterPreservation = JalveLio.GetBit ( tempFlags, 6 );
-            readOnly = JalveLio.GetBit ( tempFlags, 5 );
+            tagAlterPreservation = CommonHelpers.GetBit ( tempFlags, 7 );
+            fileAlterPreservation = CommonHelpers.GetBit ( tempFlags, 6 );
+            readOnly = CommonHelpers.GetBit ( tempFlags, 5 );
             tempFlags = reader.ReadByte ();
-            groupingIdentity = JalveLio.GetBit ( tempFlags, 6 );
-            compression = JalveLio.GetBit ( tempFlags, 3 );
-            encryption = JalveLio.GetBit ( tempFlags, 2 );
-            unsynchronization = JalveLio.GetBit ( tempFlags, 1 );
-            dataLengthIndicator = JalveLio.GetBit ( tempFlags, 0 );
+            groupingIdentity = CommonHelpers.GetBit ( tempFlags, 6 );
+            compression = CommonHelpers.GetBit ( tempFlags, 3 );
+            encryption = CommonHelpers.GetBit ( tempFlags, 2 );
+            unsynchronization = CommonHelpers.GetBit ( tempFlags, 1 );
+            dataLengthIndicator = CommonHelpers.GetBit ( tempFlags, 0 );
         }
 
         public bool IsPadding {

@@ -66,10 +66,10 @@ namespace ZalreLia.TagFormats {
                     this.majorVersion = reader.ReadByte();
                     this.minorVersion = reader.ReadByte();
                     byte tempByte = reader.ReadByte();
-                    this.unsynchronization = JalveLio.GetBit ( tempByte, 7 );
-                    this.extendedHeader = JalveLio.GetBit ( tempByte, 6 );
-                    this.experimental = JalveLio.GetBit ( tempByte, 5 );
-                    this.footerPresent = JalveLio.GetBit ( tempByte, 4 );
+                    this.unsynchronization = CommonHelpers.GetBit ( tempByte, 7 );
+                    this.extendedHeader = CommonHelpers.GetBit ( tempByte, 6 );
+                    this.experimental = CommonHelpers.GetBit ( tempByte, 5 );
+                    this.footerPresent = CommonHelpers.GetBit ( tempByte, 4 );
                     byte[] buffer = new byte[4];
                     buffer = reader.ReadBytes ( 4 );
                     this.tagSize = Id3V2Helpers.ConvertToSyncSafeInteger ( buffer );
@@ -92,7 +92,7 @@ namespace ZalreLia.TagFormats {
             if( experimental ) { construct += 32; }
             if( footerPresent ) { construct += 16; }
             stream.WriteByte ( construct );
-            JalveLio.WriteSyncSafeInteger ( stream, tagSize );
+            CommonHelpers.WriteSyncSafeInteger ( stream, tagSize );
         }
 
         public int SizeOnDisc {

@@ -748,7 +748,7 @@ namespace ZalreLia.TagFormats
                         tempUFID.LoadFromStream(reader.BaseStream, false);
 
                         long nconPos = reader.BaseStream.Position;
-                        string nconNext4 = JalveLio.GetFixedSizeString(reader.BaseStream, 4);
+                        string nconNext4 = CommonHelpers.GetFixedSizeString(reader.BaseStream, 4);
                         reader.BaseStream.Position = nconPos;
 
                         if (!ValidId3V2Frames.IsValid(nconNext4))
@@ -828,7 +828,7 @@ namespace ZalreLia.TagFormats
                     }
 
                     long tempPos = reader.BaseStream.Position;
-                    string next4 = JalveLio.GetFixedSizeString(reader.BaseStream, 4);
+                    string next4 = CommonHelpers.GetFixedSizeString(reader.BaseStream, 4);
                     reader.BaseStream.Position = tempPos;
 
                     if (!ValidId3V2Frames.IsValid(next4))
@@ -898,7 +898,7 @@ namespace ZalreLia.TagFormats
                             if (txxxTag.Description == "#Helium2 Rating")
                             {
                                 txxxTag.Description = "#Helium Rating";
-                                txxxTag.Content = JalveLio.UpsizeSmallRating(txxxTag.Content);
+                                txxxTag.Content = CommonHelpers.UpsizeSmallRating(txxxTag.Content);
                             }
                             else if (txxxTag.Description == "MOOD")
                             {
@@ -944,7 +944,7 @@ namespace ZalreLia.TagFormats
                                 ratingTag.LoadFromStream(reader.BaseStream, decodeMarker.Unsynchronization);
                                 if (FindPopmFrame(ratingTag.EMail) == null)
                                 {
-                                    ratingTag.Rating = (byte)(JalveLio.CorrectRatingBounds(ratingTag.Rating));
+                                    ratingTag.Rating = (byte)(CommonHelpers.CorrectRatingBounds(ratingTag.Rating));
                                     _frameList.Add(ratingTag);
                                 }
                             }
@@ -1669,7 +1669,7 @@ namespace ZalreLia.TagFormats
             return list;
         }
 
-        public int Rating => JalveLio.GetRatingFromList(_iimTagSettings, RatingList());
+        public int Rating => CommonHelpers.GetRatingFromList(_iimTagSettings, RatingList());
 
         public IEnumerable<Abstractions.Interfaces.IId3V2POPMFrame> Ratings
         {
@@ -2507,7 +2507,7 @@ namespace ZalreLia.TagFormats
 
         public void SetQuality(TrackQuality quality)
         {
-            SetCommContent("Songs-DB_Preference", JalveLio.RemapQuality(quality));
+            SetCommContent("Songs-DB_Preference", CommonHelpers.RemapQuality(quality));
         }
 
         public void SetAlbumSubtitle(string albumSubtitle)
@@ -2668,27 +2668,27 @@ namespace ZalreLia.TagFormats
 
         public void SetOriginalRecordingDate(IMDate originalRecordingDate)
         {
-            SetTextContent("TDOR", JalveLio.GetDateTimeStringForSave(originalRecordingDate, false));
+            SetTextContent("TDOR", CommonHelpers.GetDateTimeStringForSave(originalRecordingDate, false));
         }
 
         public void SetRecordingDate(IMDate recordingDate)
         {
-            SetTextContent("TDRC", JalveLio.GetDateTimeStringForSave(recordingDate, false));
+            SetTextContent("TDRC", CommonHelpers.GetDateTimeStringForSave(recordingDate, false));
             Id3V2BaseTagFrame frameTyer = FindFrame("TYER");
             if (frameTyer != null)
             {
-                (frameTyer as Id3V2TextFrame).Content = JalveLio.GetDateTimeStringForSave(recordingDate, false);
+                (frameTyer as Id3V2TextFrame).Content = CommonHelpers.GetDateTimeStringForSave(recordingDate, false);
             }
         }
 
         public void SetTaggingTime(IMDate taggingTime)
         {
-            SetTextContent("TDTG", JalveLio.GetDateTimeStringForSave(taggingTime, false));
+            SetTextContent("TDTG", CommonHelpers.GetDateTimeStringForSave(taggingTime, false));
         }
 
         public void SetReleaseDate(IMDate releaseDate)
         {
-            SetTextContent("TDRL", JalveLio.GetDateTimeStringForSave(releaseDate, false));
+            SetTextContent("TDRL", CommonHelpers.GetDateTimeStringForSave(releaseDate, false));
         }
 
         public void SetPuid(string puid)

@@ -46,10 +46,10 @@ namespace ZalreLia.TagFormats {
             case Id3V2TextEncoding.ASCII:
             case Id3V2TextEncoding.UTF8:
                 if( textEncoding == Id3V2TextEncoding.UTF8 ) {
-                    Content = JalveLio.GetFixedSizeStringUtf8 ( stream, (int) frameSize - 1 );
+                    Content = CommonHelpers.GetFixedSizeStringUtf8 ( stream, (int) frameSize - 1 );
                 }
                 else {
-                    Content = JalveLio.GetFixedSizeString ( stream, (int) frameSize - 1 );
+                    Content = CommonHelpers.GetFixedSizeString ( stream, (int) frameSize - 1 );
 
                 }
                 string untrimmed = Content;
@@ -66,7 +66,7 @@ namespace ZalreLia.TagFormats {
                         tempStream2.Write ( unsynched, 0, (int) newSize );
 
                         tempStream2.Position = 0;
-                        Content = JalveLio.GetFixedSizeStringUnicode ( tempStream2, (int) newSize );
+                        Content = CommonHelpers.GetFixedSizeStringUnicode ( tempStream2, (int) newSize );
                     }
                     if( Key == "TCON" ) {
                         Content = Content.Replace ( '\0', ';' );
@@ -84,16 +84,16 @@ namespace ZalreLia.TagFormats {
                 }
                 else if( encByte == 0xFF ) {
                     if( Key == "TIPL" || Key == "TMCL" ) {
-                        string tempStr = JalveLio.GetFixedSizeStringUnicodeReplaceNullsWithBr ( stream, (int) frameSize - 1 );
+                        string tempStr = CommonHelpers.GetFixedSizeStringUnicodeReplaceNullsWithBr ( stream, (int) frameSize - 1 );
                         Content = tempStr.Replace ( "\0", Environment.NewLine );
                     }
                     else {
-                        Content = JalveLio.GetFixedSizeStringUnicode ( stream, (int) frameSize - 1 );
+                        Content = CommonHelpers.GetFixedSizeStringUnicode ( stream, (int) frameSize - 1 );
                     }
                 }
                 else {
-                    Content = JalveLio.GetFixedSizeString ( stream, (int) frameSize - 1 );
-                    Content = JalveLio.ExtendedNullReplace ( Content );
+                    Content = CommonHelpers.GetFixedSizeString ( stream, (int) frameSize - 1 );
+                    Content = CommonHelpers.ExtendedNullReplace ( Content );
                 }
                 Content = Content.Trim ( '\0', ' ' );
                 break;
@@ -167,7 +167,7 @@ namespace ZalreLia.TagFormats {
 
         protected override void updateTagSize( Id3V2TagModes modes ) {
             if( modes.SaveInUnicode || !modes.SaveId3V24 ) {
-                frameSize = 1 + JalveLio.GetLengthOfUnicodeBOMString ( Content, false );
+                frameSize = 1 + CommonHelpers.GetLengthOfUnicodeBOMString ( Content, false );
             }
             else {
                 frameSize = 1 + Id3V2Helpers.LengthOfUtf8String ( this.Content );

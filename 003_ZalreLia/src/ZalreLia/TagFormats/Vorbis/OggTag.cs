@@ -40,11 +40,11 @@ namespace ZalreLia.TagFormats.Vorbis
         public void SaveTag(string filename, ITagPropertyGetter getter)
         {
             var readOnlyWasRemoved = false;
-            if (JalveLio.FileIsReadOnly(filename))
+            if (CommonHelpers.FileIsReadOnly(filename))
             {
                 if (_settings != null && _settings.OverrideReadOnlyAttributeOnSave)
                 {
-                    readOnlyWasRemoved = JalveLio.RemoveReadOnlyAttribute(filename);
+                    readOnlyWasRemoved = CommonHelpers.RemoveReadOnlyAttribute(filename);
                 }
 
                 if (!readOnlyWasRemoved)
@@ -79,7 +79,7 @@ namespace ZalreLia.TagFormats.Vorbis
 
                     var newTag = new VorbisTag(_settings, _customFieldMapper) { IsFlac = false };
                     newTag.CopyNeededFields(oldTag);
-                    JalveLio.SetTagFieldsFromGetter(getter, newTag);
+                    CommonHelpers.SetTagFieldsFromGetter(getter, newTag);
 
                     byte[] commentPacket;
                     using (var ms = new MemoryStream())
@@ -103,7 +103,7 @@ namespace ZalreLia.TagFormats.Vorbis
             {
                 if (readOnlyWasRemoved)
                 {
-                    JalveLio.AddReadOnlyAttribute(filename);
+                    CommonHelpers.AddReadOnlyAttribute(filename);
                 }
             }
         }
@@ -373,7 +373,7 @@ namespace ZalreLia.TagFormats.Vorbis
         private static void CopyBytes(Stream source, long from, long to, Stream target)
         {
             source.Position = from;
-            JalveLio.CopyStream(source, target, to - from);
+            CommonHelpers.CopyStream(source, target, to - from);
         }
 
         private static void WritePage(Stream stream, byte flags, long granule, uint serial, uint sequence, byte[] segments,

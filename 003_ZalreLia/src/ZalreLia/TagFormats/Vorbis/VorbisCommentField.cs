@@ -40,7 +40,7 @@ namespace ZalreLia.TagFormats.Vorbis
                 }
                 if ((int.TryParse(Content, out var currentRating)) && (Key == "H2_RATING"))
                 {
-                    SetContent(JalveLio.UpsizeSmallRating(Content));
+                    SetContent(CommonHelpers.UpsizeSmallRating(Content));
                 }
             }
         }

@@ -29,7 +29,7 @@ namespace ZalreLia.TagFormats.Wave
 
                 try
                 {
-					string strFieldFull = JalveLio.GetFixedSizeStringUtf8(stream, frameSize);
+					string strFieldFull = CommonHelpers.GetFixedSizeStringUtf8(stream, frameSize);
 					Content = strFieldFull.Trim('\0', ' ');
                     Error = false;
                 }

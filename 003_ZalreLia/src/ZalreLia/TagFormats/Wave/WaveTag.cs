@@ -657,7 +657,7 @@ namespace ZalreLia.TagFormats.Wave
         public void SetTaggingTime(IMDate taggingTime)
         {
             if (this.iimTagSettings != null && this.iimTagSettings.SaveTaggingTime)
-                this.setStringContent("TDTG", JalveLio.GetDateTimeStringForSave(taggingTime, false));
+                this.setStringContent("TDTG", CommonHelpers.GetDateTimeStringForSave(taggingTime, false));
             else
                 this.setStringContent("TDTG", string.Empty);
         }

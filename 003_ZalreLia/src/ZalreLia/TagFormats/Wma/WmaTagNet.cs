@@ -112,13 +112,13 @@ namespace ZalreLia.TagFormats.Wma
 
         public void SaveTag(string filename, ITagPropertyGetter getter)
         {
-            var readOnly = JalveLio.FileIsReadOnly(filename);
+            var readOnly = CommonHelpers.FileIsReadOnly(filename);
             var readOnlyWasRemoved = false;
             if (readOnly)
             {
                 if (_iimTagSettings != null && _iimTagSettings.OverrideReadOnlyAttributeOnSave)
                 {
-                    readOnlyWasRemoved = JalveLio.RemoveReadOnlyAttribute(filename);
+                    readOnlyWasRemoved = CommonHelpers.RemoveReadOnlyAttribute(filename);
                 }
 
                 if (!readOnlyWasRemoved)
@@ -133,7 +133,7 @@ namespace ZalreLia.TagFormats.Wma
             {
                 var tag = (TagLib.Asf.Tag) tagFile.Tag;
                 tag.Clear();
-                JalveLio.SetTagFieldsFromGetter(getter, this);
+                CommonHelpers.SetTagFieldsFromGetter(getter, this);
 
                 // These aren't going to be overwritten:
                 var savedDescriptors = new List<string>()
@@ -485,10 +485,10 @@ namespace ZalreLia.TagFormats.Wma
         public void SetProducedNotice(string producedNotice) { AddTextField("H2/ProducedNotice", producedNotice); } 
         public void SetCatalogNumber(string catalogNumber) { AddTextField("H2/Catalog", catalogNumber); } 
         public void SetMultipleArtists(string multipleArtists) { AddTextField("H2/MultipleArtists", multipleArtists); } 
-        public void SetOriginalRecordingDate(IMDate originalRecordingDate) { AddTextField("WM/OriginalReleaseYear", JalveLio.GetDateTimeStringForSave(originalRecordingDate, false)); } 
-        public void SetRecordingDate(IMDate recordingDate) { AddTextField("H2/RecordingYear", JalveLio.GetDateTimeStringForSave(recordingDate, false)); } 
-        public void SetTaggingTime(IMDate taggingTime) { AddTextField("H2/TaggingTime", JalveLio.GetDateTimeStringForSave(taggingTime, false)); } 
-        public void SetReleaseDate(IMDate releaseDate) { AddTextField("H2/ReleaseYear", JalveLio.GetDateTimeStringForSave(releaseDate, false)); }    
+        public void SetOriginalRecordingDate(IMDate originalRecordingDate) { AddTextField("WM/OriginalReleaseYear", CommonHelpers.GetDateTimeStringForSave(originalRecordingDate, false)); } 
+        public void SetRecordingDate(IMDate recordingDate) { AddTextField("H2/RecordingYear", CommonHelpers.GetDateTimeStringForSave(recordingDate, false)); } 
+        public void SetTaggingTime(IMDate taggingTime) { AddTextField("H2/TaggingTime", CommonHelpers.GetDateTimeStringForSave(taggingTime, false)); } 
+        public void SetReleaseDate(IMDate releaseDate) { AddTextField("H2/ReleaseYear", CommonHelpers.GetDateTimeStringForSave(releaseDate, false)); }    
         public void SetPuid(string puid) { AddTextField("MusicIP/PUID", puid); } 
         public void SetMusicBrainzArtistId(string musicBrainzArtistId) { AddTextField("MusicBrainz/Artist Id", musicBrainzArtistId); } 
         public void SetMusicBrainzAlbumId(string musicBrainzAlbumId) { AddTextField("MusicBrainz/Album Id", musicBrainzAlbumId); } 

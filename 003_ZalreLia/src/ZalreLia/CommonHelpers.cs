@@ -10,7 +10,7 @@ using System.Text;
 
 namespace ZalreLia
 {
-    public static class JalveLio
+    public static class CommonHelpers
     {
         public static bool ContainsUnicodeCharacter(string input)
         {

@@ -5,7 +5,7 @@ using ZalreLia.Abstractions.Types;
 
 namespace ZalreLia.Helpers
 {
-	public class ValviDexFieldHelper
+	public class TagFieldHelper
 	{
 		public string WeigthenedString(AudioFileTypes fileType, bool giveApePriority, string id3v2, string ape, string vorbis, string ogg, string wma, string m4a, string wav)
 		{

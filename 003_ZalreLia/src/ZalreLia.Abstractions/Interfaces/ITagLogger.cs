@@ -1,6 +1,6 @@
 namespace ZalreLia.Abstractions.Interfaces
 {
-	public interface IValviDexLogger
+	public interface ITagLogger
 	{
 		void SetClassName(string className);
 		void Debug(string message);
