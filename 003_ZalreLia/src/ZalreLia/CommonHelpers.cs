@@ -24,8 +24,7 @@ namespace ZalreLia
 
         private static Id3V2POPMFrame findPopmFrame(string email, List<Id3V2POPMFrame> ratings)
         {
-            Id3V2POPMFrame frame = ratings.FirstOrDefault(k => k.EMail.Equals(email, global::System.StringComparison.InvariantCultureIgnoreCase));
-            return frame;
+            return ratings.FirstOrDefault(k => k.EMail.Equals(email, StringComparison.InvariantCultureIgnoreCase));
         }
 
         public static int GetRatingFromList(this IIMTagSettings session, List<Id3V2POPMFrame> ratings)

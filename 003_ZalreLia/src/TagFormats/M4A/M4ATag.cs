@@ -875,8 +875,7 @@ namespace ZalreLia.TagFormats.M4A
 
         private Id3V2POPMFrame findRating(string name)
         {
-            Id3V2POPMFrame result = _ratingsList.FirstOrDefault(k => k.EMail == name);
-            return result;
+            return _ratingsList.FirstOrDefault(k => k.EMail == name);
         }
 
         public int Rating

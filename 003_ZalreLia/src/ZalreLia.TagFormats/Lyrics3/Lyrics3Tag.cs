@@ -17,8 +17,7 @@ namespace ZalreLia.TagFormats.Lyrics3
         {
             byte[] bytes = new byte[3];
             stream.Read(bytes, 0, bytes.Length);
-            string frameName = Encoding.ASCII.GetString(bytes);
-            return frameName;
+            return Encoding.ASCII.GetString(bytes);
         }
 
         private int getFrameSize(Stream stream)

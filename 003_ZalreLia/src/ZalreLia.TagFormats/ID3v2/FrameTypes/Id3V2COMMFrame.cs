@@ -59,9 +59,9 @@ namespace ZalreLia.TagFormats.ID3v2
                     return false;
                 }
 
-                bool s1 = (Description.IndexOf(MEDIAMONKEY_MARKER, StringComparison.InvariantCultureIgnoreCase) != -1);
-                bool s2 = ((Language == "ENG") || (Language == "XXX"));
-                if (s1 && s2)
+                bool hasMarker = (Description.IndexOf(MEDIAMONKEY_MARKER, StringComparison.InvariantCultureIgnoreCase) != -1);
+                bool isEnglishOrUnset = ((Language == "ENG") || (Language == "XXX"));
+                if (hasMarker && isEnglishOrUnset)
                 {
                     return true;
                 }

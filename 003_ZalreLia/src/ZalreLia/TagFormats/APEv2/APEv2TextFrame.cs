@@ -92,15 +92,12 @@ namespace ZalreLia.TagFormats.APEv2
             using (var writer = new BinaryWriter(stream, Encoding.UTF8, true))
             {
                 byte[] contentBytes = Encoding.UTF8.GetBytes(Content);
-                int num = contentBytes.Length;
-                writer.Write(num);
-                num = 0;
-                writer.Write(num);
+                writer.Write(contentBytes.Length);
+                writer.Write(0);
                 byte[] bytes = Encoding.UTF8.GetBytes(Key);
                 writer.Write(bytes, 0, bytes.Length);
                 CommonHelpers.WriteNullTermination(stream);
-                bytes = contentBytes;
-                writer.Write(bytes, 0, bytes.Length);
+                writer.Write(contentBytes, 0, contentBytes.Length);
             }
         }
 
