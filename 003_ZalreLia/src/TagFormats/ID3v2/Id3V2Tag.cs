@@ -1212,7 +1212,7 @@ namespace ZalreLia.TagFormats.ID3v2
             {
                 if (frame is TextInformationFrame textFrame)
                 {
-                    var key = Encoding.ASCII.GetString(((ByteVector)textFrame.FrameId).Data);
+                    var key = Encoding.ASCII.GetString(textFrame.FrameId.Data);
                     var content = textFrame.Text.FirstOrDefault<string>();
                     if (string.IsNullOrEmpty(content))
                         continue;
@@ -1227,7 +1227,7 @@ namespace ZalreLia.TagFormats.ID3v2
                 }
                 else if (frame is CommentsFrame commFrame)
                 {
-                    var key = Encoding.ASCII.GetString(((ByteVector)commFrame.FrameId).Data);
+                    var key = Encoding.ASCII.GetString(commFrame.FrameId.Data);
                     var desc = commFrame.Description;
                     var content = commFrame.Text;
                     if (string.IsNullOrEmpty(content))
@@ -2303,7 +2303,7 @@ namespace ZalreLia.TagFormats.ID3v2
         {
             // don't return error, just skip
             if ((ratings != null) && (ratings.Count() > 0))
-                SetRating((int)ratings.First().Rating);
+                SetRating(ratings.First().Rating);
         }
 
         public void SetObscure(int obscure)

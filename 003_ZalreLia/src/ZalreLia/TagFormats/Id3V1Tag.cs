@@ -208,7 +208,7 @@ namespace ZalreLia.TagFormats
                     }
                 }
 
-                writer.Write((byte)genreFrame.GenreIndex);
+                writer.Write(genreFrame.GenreIndex);
             }
         }
 

@@ -772,12 +772,12 @@ namespace ZalreLia.AudioFormats.Flac
 			foreach (AppDataFrame appDataFrame in _appdataFrames)
 			{
 				var dataLength = appDataFrame.Data.Length % (256 * 256 * 256);
-				int byte1 = (int)dataLength / (256 * 256);
+				int byte1 = dataLength / (256 * 256);
 				var x = dataLength % (256 * 256);
-				int byte2 = (int)x / 256;
+				int byte2 = x / 256;
 				byte byte3 = (byte)(x % 256);
 				// 2 = APP
-				type[0] = (byte)2;
+				type[0] = 2;
 				type[1] = (byte)byte1;
 				type[2] = (byte)byte2;
 				type[3] = byte3;
@@ -792,12 +792,12 @@ namespace ZalreLia.AudioFormats.Flac
 			foreach (AppDataFrame appDataFrame in _seektableFrames)
 			{
 				var dataLength = appDataFrame.Data.Length % (256 * 256 * 256); 
-				int byte1 = (int)dataLength / (256 * 256);
+				int byte1 = dataLength / (256 * 256);
 				var x = dataLength % (256 * 256);
-				int byte2 = (int)x / 256;
+				int byte2 = x / 256;
 				byte byte3 = (byte)(x % 256);
 				// 3 = seektable
-				type[0] = (byte)3;
+				type[0] = 3;
 				type[1] = (byte)byte1;
 				type[2] = (byte)byte2;
 				type[3] = byte3;
