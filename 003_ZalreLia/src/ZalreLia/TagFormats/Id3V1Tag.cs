@@ -69,7 +69,7 @@ namespace ZalreLia.TagFormats
             genreFrame.Content = String.Empty;
             exists = false;
 
-            stream.Seek(-128, SeekOrigin.End);
+            stream.Seek(-TAG_SIZE, SeekOrigin.End);
 
             using (BinaryReader reader = new BinaryReader(stream, Encoding.GetEncoding("iso-8859-1"), true))
             {
