@@ -39,12 +39,11 @@ namespace ZalreLia.TagFormats.ID3v2
             var frameData = new MemoryStream();
             if (unsynchroization == true)
             {
-                var idxx = 0;
-                idxx = DataLengthIndicator ? 4 : 0;
-                var bufferx = new byte[Math.Max(0, frameSize - idxx)];
-                stream.Read(bufferx, 0, bufferx.Length);
-                var newBufffer = Id3V2Helpers.UnsynchronizeData(bufferx, out newSize);
-                frameData.Write(newBufffer, 0, (int)newSize);
+                var dataLengthSize = DataLengthIndicator ? 4 : 0;
+                var frameBytes = new byte[Math.Max(0, frameSize - dataLengthSize)];
+                stream.Read(frameBytes, 0, frameBytes.Length);
+                var unsynchronizedBytes = Id3V2Helpers.UnsynchronizeData(frameBytes, out newSize);
+                frameData.Write(unsynchronizedBytes, 0, (int)newSize);
                 stream = frameData;
                 stream.Position = 0;
                 frameSize = newSize;
@@ -75,13 +74,13 @@ namespace ZalreLia.TagFormats.ID3v2
                         if (untrimmed.Length > 6 && frameSize > 5 && untrimmed[0] == 0 && untrimmed[1] == 0 && untrimmed[3] == 1 && untrimmed[4] == 255 && untrimmed[5] == 0 && untrimmed[6] == 254)
                         {
                             stream.Position = pos + 4;
-                            var bufferx = new byte[frameSize - 1];
-                            stream.Read(bufferx, 0, (int)frameSize - 1 - 4);
-                            var newBufffer = Id3V2Helpers.UnsynchronizeData(bufferx, out newSize);
-                            MemoryStream sStream = new MemoryStream();
-                            sStream.Write(newBufffer, 0, (int)newSize);
-                            sStream.Position = 0;
-                            Content = CommonHelpers.GetFixedSizeStringUnicode(sStream, (int)newSize);
+                            var frameBytes = new byte[frameSize - 1];
+                            stream.Read(frameBytes, 0, (int)frameSize - 1 - 4);
+                            var unsynchronizedBytes = Id3V2Helpers.UnsynchronizeData(frameBytes, out newSize);
+                            MemoryStream unicodeStream = new MemoryStream();
+                            unicodeStream.Write(unsynchronizedBytes, 0, (int)newSize);
+                            unicodeStream.Position = 0;
+                            Content = CommonHelpers.GetFixedSizeStringUnicode(unicodeStream, (int)newSize);
                         }
                         if (Key == "TCON")
                         {
