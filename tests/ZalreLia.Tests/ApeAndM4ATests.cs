@@ -22,7 +22,7 @@ namespace ZalreLia.Tests
 			File.WriteAllBytes(filename, Encoding.Latin1.GetBytes(bytes.Replace(from, to)));
 		}
 
-		// APEv2 job: a tag with a footer and no header is read.
+		// APEv2: a tag with a footer and no header is read.
 		[Fact]
 		public void ApeTagWithoutHeaderIsRead()
 		{
@@ -35,7 +35,7 @@ namespace ZalreLia.Tests
 			Assert.Equal(("Pack Title", 2), (tag.Title, tag.CurrentTrack));
 		}
 
-		// APEv2 job: setting a field whose key the file spells in other letters changes that item.
+		// APEv2: setting a field whose key the file spells in other letters changes that item.
 		[Fact]
 		public void ApeFieldIsSetWhateverTheCaseOfItsKey()
 		{
@@ -47,7 +47,7 @@ namespace ZalreLia.Tests
 			Assert.Single(tag.Frames, f => f.Key.Equals("Title", StringComparison.OrdinalIgnoreCase));
 		}
 
-		// APEv2 job: the items after one larger than a megabyte are still read.
+		// APEv2: the items after one larger than a megabyte are still read.
 		[Fact]
 		public void ApeItemsAfterAHugeCoverAreRead()
 		{
@@ -83,7 +83,7 @@ namespace ZalreLia.Tests
 			Assert.Empty(file.APEv2Tag.Pictures);
 		}
 
-		// M4A job: a text atom found twice is read once and the one after it as before.
+		// M4A: a text atom found twice is read once and the one after it as before.
 		[Fact]
 		public void M4AWithATextAtomTwiceIsRead()
 		{
@@ -94,7 +94,7 @@ namespace ZalreLia.Tests
 			Assert.DoesNotContain(tag.Frames, f => f.Key == "data");
 		}
 
-		// M4A job: the audio file URL is read back where it is written.
+		// M4A: the audio file URL is read back where it is written.
 		[Fact]
 		public void M4AAudioFileUrlIsWrittenAndRead()
 		{
@@ -102,7 +102,7 @@ namespace ZalreLia.Tests
 			Assert.Equal("http://example.com/song.m4a", file.M4ATag.AudioFileUrl);
 		}
 
-		// M4A job: with a custom field mapped, the value set reads back though the file holds the default atom.
+		// M4A: with a custom field mapped, the value set reads back though the file holds the default atom.
 		[Fact]
 		public void M4AMappedCustomFieldReadsBackWhatWasSet()
 		{
@@ -114,7 +114,7 @@ namespace ZalreLia.Tests
 			Assert.Equal("New", tag.CustomTagField1);
 		}
 
-		// M4A job: a freeform atom with a name in UTF-8 is saved again unchanged, sized in bytes.
+		// M4A: a freeform atom with a name in UTF-8 is saved again unchanged, sized in bytes.
 		[Fact]
 		public void M4AFreeformAtomWithUtf8NameIsSavedAgain()
 		{

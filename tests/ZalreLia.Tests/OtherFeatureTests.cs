@@ -14,7 +14,7 @@ using Xunit;
 
 namespace ZalreLia.Tests
 {
-	public class OtherJobsTests
+	public class OtherFeatureTests
 	{
 		private class WinPlatform : IPlatformProvider { public HostPlatforms GetHostPlatform => HostPlatforms.Win; }
 
