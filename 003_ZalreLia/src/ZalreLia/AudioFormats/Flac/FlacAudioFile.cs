@@ -447,8 +447,8 @@ namespace ZalreLia.AudioFormats.Flac
 
 			using (BinaryReader br = new BinaryReader(fs))
 			{
-				Id3V2Tag existingId3V2Tagtag = new Id3V2Tag(_iimTagSettings, new Mocks.CustomFieldMapper());
-				existingId3V2Tagtag.LoadFromStream(fs, filename, SeekOrigin.Current);
+				Id3V2Tag existingId3V2Tag = new Id3V2Tag(_iimTagSettings, new Mocks.CustomFieldMapper());
+				existingId3V2Tag.LoadFromStream(fs, filename, SeekOrigin.Current);
 
 				streamLength = fs.Length;
 
@@ -457,18 +457,18 @@ namespace ZalreLia.AudioFormats.Flac
 					streamLength -= 128;
 				}
 
-				fs.Position = existingId3V2Tagtag.Size + 16;
+				fs.Position = existingId3V2Tag.Size + 16;
 				string tmp = fs.GetFixedSizeString(6);
 
 				if (tmp.ToUpper() == "IMAGE/")
 				{
 					VorbisPicture vorbisPicture = new VorbisPicture();
-					vorbisPicture.LoadFromStream(fs, existingId3V2Tagtag.Size + 8);
+					vorbisPicture.LoadFromStream(fs, existingId3V2Tag.Size + 8);
 					flacHeader.StreamMarker = "fLaC";
 				}
 				else
 				{
-					fs.Position = existingId3V2Tagtag.Size;
+					fs.Position = existingId3V2Tag.Size;
 					flacHeader.LoadFromStream(fs);
 				}
 
